@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace RenreNor.Core
 {
-  public class Comparers
+  namespace Comparers
   {
     public class DictionaryValueComparer : IComparer<DictionaryEntry>
     {

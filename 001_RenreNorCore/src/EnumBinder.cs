@@ -8,7 +8,7 @@ using System.Globalization;
 namespace RenreNor.Core
 {
 
-	public class EnumBinder
+	namespace EnumBinder
 	{
     #region Extended list
 

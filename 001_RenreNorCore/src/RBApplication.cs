@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using Comparers;
+using RenreNor.Core.Comparers;
 using System.Data.Common;
 
 namespace RenreNor.Core

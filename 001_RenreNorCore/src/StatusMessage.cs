@@ -38,7 +38,27 @@ namespace RenreNor.Core
             /// <summary>
             /// The status message is some other type of communication.
             /// </summary>
-            Other = 3
+            Other = 3,
+
+            /// <summary>
+            /// The status message tells of a step of the process.
+            /// </summary>
+            Info = 4,
+
+            /// <summary>
+            /// The status message tells of data that was changed.
+            /// </summary>
+            Update = 5,
+
+            /// <summary>
+            /// The status message tells that the process has finished.
+            /// </summary>
+            Complete = 6,
+
+            /// <summary>
+            /// The status message tells that a step finished well.
+            /// </summary>
+            Ok = 7
         }
 
         public string Message

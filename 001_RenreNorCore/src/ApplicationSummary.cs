@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Xml.Serialization;
 
@@ -11,6 +12,17 @@ namespace RenreNor.Core
     [XmlRoot]
     public class ApplicationSummary
     {
+        public ApplicationSummary()
+        {
+            this.Bundles = new List<string>();
+            this.CompletionMap = new List<LanguageCompletion>();
+        }
+
+        public ApplicationSummary(string displayName) : this()
+        {
+            this.DisplayName = displayName;
+        }
+
         #region Properties
         /// <summary>
         /// Gets or sets the internal name given to this application.
@@ -31,12 +43,17 @@ namespace RenreNor.Core
         public int TotalElements { get; set; }
 
         /// <summary>
+        /// Gets the bundles of the application, each with its number of elements.
+        /// </summary>
+        public List<string> Bundles { get; set; }
+
+        /// <summary>
         /// Gets the map of <see cref="CultureInfo"/>s to the number of translatable
         /// strings that each culture has.
         /// </summary>
         /// <value>The completion map.</value>
         [XmlArray]
-        public LanguageCompletion[] CompletionMap { get; set; }
+        public List<LanguageCompletion> CompletionMap { get; set; }
 
         #endregion
 
@@ -49,6 +66,17 @@ namespace RenreNor.Core
         [XmlRoot]
         public class LanguageCompletion
         {
+            public LanguageCompletion()
+            {
+            }
+
+            public LanguageCompletion(CultureInfo culture, string image, int numTranslations)
+            {
+                this.Culture = culture;
+                this.Image = image;
+                this.NumTranslations = numTranslations;
+            }
+
             #region Properties
 
             /// <summary>
@@ -62,6 +90,11 @@ namespace RenreNor.Core
             /// </summary>
             /// <value>The translations.</value>
             public int NumTranslations { get; set; }
+
+            /// <summary>
+            /// Gets or sets the name of the culture's flag image (its ISO 3166 region code).
+            /// </summary>
+            public string Image { get; set; }
 
             #endregion
         }

@@ -1,0 +1,10 @@
+/*
+ * The settings the core library reads from its host program.
+ */
+namespace RenreNor.Core
+{
+    public interface IConfiguration
+    {
+        string Salt { get; }
+    }
+}
