@@ -7,14 +7,14 @@ namespace RenreNor.Core
 {
     public class RBBundle
     {
-        public string ID { get; set; }
+        public string BundleID { get; set; }
         public string Name { get; set; }
         public string ApplicationID { get; set; }
 
         public RBBundle(string applicationId, string id, string name)
         {
             this.ApplicationID = applicationId;
-            this.ID = id;
+            this.BundleID = id;
             this.Name = name;
         }
 

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using Yogesh.ExcelXml;
 
 using RenreNor.Core;
+using static RenreNor.Core.ApplicationSummary;
 using RenreNor.Core.EnumBinder;
 
 namespace RenreNor.DAL {

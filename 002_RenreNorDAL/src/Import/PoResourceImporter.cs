@@ -653,7 +653,7 @@ namespace RenreNor.DAL.Import {
                             // The reader command is reused with new SQL. The @id parameter added
                             // earlier stays attached and is not used by this statement.
                             cmdIdToName.CommandText = string.Format("UPDATE {0}applications SET languages = @langs WHERE id = @applicationId", db.TablePrefix);
-                            cmdIdToName.AddParameterWithValue("@langs", Utils.Implode<string>(application.Languages, ",", true));
+                            cmdIdToName.AddParameterWithValue("@langs", Utils.Implode(application.Languages, ",", true));
                             cmdIdToName.AddParameterWithValue("@applicationId", application.ID);
                             cmdIdToName.ExecuteNonQuery();
                             

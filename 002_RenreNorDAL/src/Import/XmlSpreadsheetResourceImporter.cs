@@ -158,18 +158,18 @@ namespace RenreNor.DAL.Import
 										if (k < languages.Count)
 										{
 											var lang = languages[k];
-											var trans = cellAtK.Value?.ToString();
+											var translation = cellAtK.Value?.ToString();
 
 											// Empty cells are skipped, so a blank cell never
 											// deletes an existing translation.
-											if (trans != null && trans.Length > 0)
+											if (translation != null && translation.Length > 0)
 											{
 												insertUpdateTranslationCommand.Parameters["@tID"].Value = resourceId;
 												insertUpdateTranslationCommand.Parameters["@lang"].Value = lang;
 												// Tags are stripped before the entities are decoded;
 												// decoding first would let "&lt;b&gt;" be stripped
 												// as a tag.
-												insertUpdateTranslationCommand.Parameters["@trans"].Value = stripHTML.Replace(trans, string.Empty).Replace("&gt;", ">").Replace("&lt;", "<");
+												insertUpdateTranslationCommand.Parameters["@trans"].Value = stripHTML.Replace(translation, string.Empty).Replace("&gt;", ">").Replace("&lt;", "<");
 
 												if (!string.IsNullOrEmpty(cellAtK.Comment))
 												{
