@@ -6,5 +6,7 @@ namespace RenreNor.Core
     public interface IConfiguration
     {
         string Salt { get; }
+        string WordNetServiceUrl { get; }
+        string TranslationServiceUrl { get; }
     }
 }

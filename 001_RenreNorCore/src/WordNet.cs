@@ -37,7 +37,7 @@ namespace RenreNor.Core
       }
       else
       {
-        serviceUrl = "http://wordnetweb.princeton.edu/perl/webwn?s=" + Uri.EscapeDataString(phrase);
+        serviceUrl = CoreConfigurationManager.WordNetServiceUrl + Uri.EscapeDataString(phrase);
       }
 
       

@@ -7,9 +7,11 @@ namespace RenreNor.Tests
 {
     public class CoreTests
     {
-        private class TestConfiguration : IConfiguration
+        internal class TestConfiguration : IConfiguration
         {
             public string Salt { get; set; }
+            public string WordNetServiceUrl { get; set; }
+            public string TranslationServiceUrl { get; set; }
         }
 
         [Fact]
