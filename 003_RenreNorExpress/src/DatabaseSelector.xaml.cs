@@ -4,7 +4,9 @@
  * shows. ValidateSettings first checks the required fields, showing a dialog and focusing the
  * first box that fails. For SQLite it then makes a setup attempt on the chosen file, offering on
  * first run to re-create a file that already exists. Last, it tests the connection on a background
- * worker while a progress window shows, and blocks its caller until the result is known.
+ * worker while a progress window shows, and blocks its caller until the result is known. The
+ * fields are bound to the program's settings: they show the saved values, and only settings that
+ * pass every check are written back (the caller saves them).
  */
 using System;
 using System.Threading;
@@ -22,6 +24,7 @@ namespace RenreNor.Express {
 		public DatabaseSelector()
 			: base() {
 			InitializeComponent();
+			DataContext = Properties.Settings.Default;
 		}
 
 		/// <summary>
@@ -32,19 +35,9 @@ namespace RenreNor.Express {
 			// Starts as true and each failing check clears it; each later stage runs only while it
 			// is still true, so one failure skips the setup attempt and the connection test.
 			bool valid = true;
-			// Index 0 or 1 is a server engine; UpdateSource pushes each box's text through its
-			// binding so the XAML validation rules run and their errors appear as tooltips; the
-			// password box is not pushed, and for SQLite none are.
-			if (cboDBMode.SelectedIndex == 0 || cboDBMode.SelectedIndex == 1) {
-				txtDBHost.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-				txtDBPort.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-				txtDBUser.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-				txtDBDatabase.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-				txtDBPath.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-			}
 
 			Window parentWindow = Window.GetWindow(this);
-			// The selected item's Tag ("MySql", "MsSql" or "SQLite") must match a DatabaseType
+			// The selected item's Tag ("MySQL", "SQLServer" or "SQLite") must match a DatabaseType
 			// member name exactly, since Enum.Parse throws otherwise.
 			DAL.DatabaseType newType = (DAL.DatabaseType)Enum.Parse(typeof(DAL.DatabaseType), (cboDBMode.SelectedItem as ComboBoxItem).Tag.ToString());
 
@@ -60,7 +53,7 @@ namespace RenreNor.Express {
 			if (newType == DAL.DatabaseType.SQLite) {
 				if (string.IsNullOrEmpty(dbPath)) {
 					DialogBox.ShowAlert(parentWindow, "A database file is required", "Error");
-					txtDBHost.Focus();
+					txtDBPath.Focus();
 					valid = false;
 				}
 			} else {
@@ -153,6 +146,21 @@ namespace RenreNor.Express {
 				}
 			}
 
+			// Accepted settings go to Settings through the bindings: UpdateSource pushes each
+			// field, and the XAML validation rules run and show their errors as tooltips; a field
+			// a rule rejects (such as an empty user name while SQLite is chosen) keeps its saved
+			// value.
+			if (valid) {
+				cboDBMode.GetBindingExpression(ComboBox.SelectedValueProperty).UpdateSource();
+				txtDBHost.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+				txtDBPort.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+				txtDBUser.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+				txtDBPassword.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+				txtDBDatabase.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+				txtDBPath.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+				txtDBTablePrefix.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+			}
+
 			return valid;
 		}
 
@@ -177,7 +185,7 @@ namespace RenreNor.Express {
 
 		private void DatabaseSelector_Loaded(object sender, RoutedEventArgs e) {
 			// The handler is attached only once the control has loaded, then called directly so
-			// the page matches the initial XAML selection (index 2, SQLite, giving tab 1).
+			// the page matches the engine read from the settings (SQLite, tab 1, at first).
 			cboDBMode.SelectionChanged += new SelectionChangedEventHandler(cboDBMode_SelectionChanged);
 			cboDBMode_SelectionChanged(cboDBMode, null);
 		}

@@ -92,20 +92,20 @@ namespace RenreNor.Express {
 
             switch (icon) {
                 case DialogBoxIcon.Error:
-                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,/Resources/images/error.ico", UriKind.RelativeOrAbsolute)).Stream);
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Resources/images/error_32.png", UriKind.RelativeOrAbsolute));
+                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/images/error.ico", UriKind.RelativeOrAbsolute)).Stream);
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/images/error_32.png", UriKind.RelativeOrAbsolute));
                     break;
                 case DialogBoxIcon.Information:
-                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,/Resources/images/info.ico", UriKind.RelativeOrAbsolute)).Stream);
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Resources/images/info_32.png", UriKind.RelativeOrAbsolute));
+                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/images/info.ico", UriKind.RelativeOrAbsolute)).Stream);
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/images/info_32.png", UriKind.RelativeOrAbsolute));
                     break;
                 case DialogBoxIcon.Question:
-                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,/Resources/images/question.ico", UriKind.RelativeOrAbsolute)).Stream);
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Resources/images/question_32.png", UriKind.RelativeOrAbsolute));
+                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/images/question.ico", UriKind.RelativeOrAbsolute)).Stream);
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/images/question_32.png", UriKind.RelativeOrAbsolute));
                     break;
                 case DialogBoxIcon.Warning:
-                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,/Resources/images/warning.ico", UriKind.RelativeOrAbsolute)).Stream);
-                    img.Source = new BitmapImage(new Uri("pack://application:,,/Resources/images/warning_32.png", UriKind.RelativeOrAbsolute));
+                    this.Icon = BitmapFrame.Create(Application.GetResourceStream(new Uri("pack://application:,,,/Resources/images/warning.ico", UriKind.RelativeOrAbsolute)).Stream);
+                    img.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/images/warning_32.png", UriKind.RelativeOrAbsolute));
                     break;
             }
         }

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
-using DialogBox;
 using RenreNor.Express.Properties;
 
 namespace RenreNor.Express
@@ -50,8 +49,8 @@ namespace RenreNor.Express
 
         private void ClearSettings(object sender, ExecutedRoutedEventArgs e)
         {
-            if (DialogBox.DialogBox.Show(this, "This will clear all settings before closing the application. When you restart RenreNor Express, you will be prompted to setup the application again.\n\nThe database will be unaffected.", "Clear Settings", DialogBox.DialogBox.DialogBoxType.YesNo, DialogBox.DialogBox.DialogBoxIcon.Warning, DialogBox.DialogBox.DialogBoxButton.No)
-                == DialogBox.DialogBox.DialogBoxButton.Yes)
+            if (DialogBox.Show(this, "This will clear all settings before closing the application. When you restart RenreNor Express, you will be prompted to setup the application again.\n\nThe database will be unaffected.", "Clear Settings", DialogBox.DialogBoxType.YesNo, DialogBox.DialogBoxIcon.Warning, DialogBox.DialogBoxButton.No)
+                == DialogBox.DialogBoxButton.Yes)
             {
                 // Reset alone affects only memory, so Save writes the defaults before shutdown.
                 // The database file is not touched.
