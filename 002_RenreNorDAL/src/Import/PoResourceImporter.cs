@@ -52,9 +52,9 @@ namespace RenreNor.DAL.Import {
                 if(kvp.Value.Length == 0) continue;
                 
                 string file_name = Path.GetFileNameWithoutExtension(kvp.Key);
-                // A position of 0 (a leading backslash) is treated the same as no directory,
-                // because the segment before it would be empty.
-                ch = kvp.Key.IndexOf('\\');
+                // A position of 0 (a leading separator) is treated the same as no directory,
+                // because the segment before it would be empty. Zip entry names use '/'.
+                ch = kvp.Key.IndexOfAny(new char[]{'\\', '/'});
                 if(ch <= 0){
                     // no directories
                     identifier = DateTime.Now.ToString("HH:mm") + "-" + new Random().Next(100);
@@ -387,10 +387,7 @@ namespace RenreNor.DAL.Import {
                                         "VALUES (@tId, @language, @translation, @comment)";
                                 break;
                         }
-                        // The name "@tID" differs only in case from "@tId" used in the SQL and in
-                        // the Parameters lookups below, so those lookups depend on
-                        // case-insensitive parameter names.
-                        cmdUpsertResource.AddParameterWithValue("@tID", "");
+                        cmdUpsertResource.AddParameterWithValue("@tId", "");
                         cmdUpsertResource.AddParameterWithValue("@language", "");
                         cmdUpsertResource.AddParameterWithValue("@translation", "");
                         cmdUpsertResource.AddParameterWithValue("@comment", "");
