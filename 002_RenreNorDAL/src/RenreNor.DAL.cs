@@ -265,9 +265,9 @@ namespace RenreNor.DAL {
                         #region create new bundles
                         command.CommandText = string.Format("INSERT INTO {0}bundles (id, name, application) VALUES (@bundleId, @name, @appId)",
                                 db.TablePrefix);
-                        command.AddParameterWithValue("@appId", newApplication.ID);
+                        command.Parameters["@appId"].Value = newApplication.ID;
                         command.AddParameterWithValue("@bundleId", string.Empty);
-                        command.AddParameterWithValue("@name", string.Empty);
+                        command.Parameters["@name"].Value = string.Empty;
 
                         foreach(KeyValuePair<string, string> bundle in application.Bundles) {
                             string bundleName = bundle.Value;
@@ -293,7 +293,7 @@ namespace RenreNor.DAL {
                         #region copy old application
                         command.CommandText = string.Format("SELECT id, bundle, elementname, resourceid, comment FROM {0}elements WHERE applicationid = @appId",
                                 db.TablePrefix);
-                        command.AddParameterWithValue("@appId", application.ID);
+                        command.Parameters["@appId"].Value = application.ID;
 
                         temp = command.ExecuteReader();
 
@@ -322,7 +322,7 @@ namespace RenreNor.DAL {
                         #region add to new application
                         command.CommandText = string.Format("INSERT INTO {0}elements (applicationid, bundle, elementname, resourceid, comment) VALUES (@appId, @bundleId, @elementname, @rID, @comment)",
                                 db.TablePrefix);
-                        command.AddParameterWithValue("@appId", newApplication.ID);
+                        command.Parameters["@appId"].Value = newApplication.ID;
                         command.AddParameterWithValue("@elementname", string.Empty);
                         command.AddParameterWithValue("@rID", 0);
                         command.AddParameterWithValue("@comment", string.Empty);
@@ -1588,9 +1588,7 @@ namespace RenreNor.DAL {
                                 break;
                         }
 
-                        // The merged translations are written under resourceIds[0], the first ID
-                        // in the list, not necessarily under preferredResource.
-                        selectCommand.AddParameterWithValue("@tID", resourceIds[0]);
+                        selectCommand.AddParameterWithValue("@tID", preferredResource);
                         selectCommand.AddParameterWithValue("@lang", string.Empty);
                         selectCommand.AddParameterWithValue("@trans", string.Empty);
                         selectCommand.AddParameterWithValue("@translatorcomment", string.Empty);
@@ -1625,9 +1623,8 @@ namespace RenreNor.DAL {
                                                         "elements SET resourceid = @tID WHERE resourceid = @oldTId";
                             selectCommand.Parameters["@tID"].Value = preferredResource;
                             selectCommand.AddParameterWithValue("@oldTId", string.Empty);
-                            // Starting at index 1 skips resourceIds[0]. Elements that point at
-                            // every later ID are repointed to preferredResource.
-                            for(int i = 1; i < resourceIds.Count; i++) {
+                            // Elements that point at every ID are repointed to preferredResource.
+                            for(int i = 0; i < resourceIds.Count; i++) {
                                 selectCommand.Parameters["@oldTId"].Value = resourceIds[i];
                                 try {
                                     selectCommand.ExecuteNonQuery();
@@ -2238,7 +2235,7 @@ namespace RenreNor.DAL {
                                 break;
                         }
 
-                        addT.AddParameterWithValue("@tID", string.Empty);
+                        addT.AddParameterWithValue("@tId", string.Empty);
                         addT.AddParameterWithValue("@language", resourceLanguage);
                         addT.AddParameterWithValue("@translation", string.Empty);
                         #endregion
@@ -2655,6 +2652,7 @@ namespace RenreNor.DAL {
                     template.FileStart = reader["filestart"].ToString();
                     template.FileEnd = reader["fileend"].ToString();
                     template.FileLine = reader["line"].ToString();
+                    reader.Close();
                 }
             } catch(Exception ex) {
                 throw new RenreNorException(I18nUtils.GetString("Errors", "CouldNotLoadTemplateData")

@@ -387,10 +387,7 @@ namespace RenreNor.DAL.Import {
                                         "VALUES (@tId, @language, @translation, @comment)";
                                 break;
                         }
-                        // The name "@tID" differs only in case from "@tId" used in the SQL and in
-                        // the Parameters lookups below, so those lookups depend on
-                        // case-insensitive parameter names.
-                        cmdUpsertResource.AddParameterWithValue("@tID", "");
+                        cmdUpsertResource.AddParameterWithValue("@tId", "");
                         cmdUpsertResource.AddParameterWithValue("@language", "");
                         cmdUpsertResource.AddParameterWithValue("@translation", "");
                         cmdUpsertResource.AddParameterWithValue("@comment", "");
