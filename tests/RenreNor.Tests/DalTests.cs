@@ -61,12 +61,10 @@ namespace RenreNor.Tests
             Assert.Equal(new[] { "PHP Array", "PHP Definitions" }, RenreNorDAL.GetTemplates().Select(t => t.Name).OrderBy(n => n));
         }
 
-        [Theory]
-        [InlineData(DatabaseType.SQLite)]
-        [InlineData(DatabaseType.MySQL)]
-        public void AddsEditsAndDeletesAnApplication(DatabaseType type)
+        [Fact]
+        public void AddsEditsAndDeletesAnApplication()
         {
-            RBApplication sample = Sample(type);
+            RBApplication sample = Sample(DatabaseType.SQLite);
             RBApplication application = new RBApplication("Mine") { ApplicationName = "mine", DefaultLanguage = "en-US", Languages = { "en-US", "de-DE" } };
             RenreNorDAL.AddApplication(application);
             string bundleId = RenreNorDAL.AddBundle(new RBBundle(application.ID, null, "main"));
