@@ -89,13 +89,13 @@ namespace RenreNor.DAL
             {
                 writer.WriteStartDocument();
                 writer.WriteProcessingInstruction("mso-application", "progid=\"Excel.Sheet\"");
-                writer.WriteStartElement("Workbook", SpreadsheetNamespace);
+                writer.WriteStartElement(string.Empty, "Workbook", SpreadsheetNamespace);
                 writer.WriteAttributeString("xmlns", "ss", null, SpreadsheetNamespace);
-                writer.WriteStartElement("Worksheet", SpreadsheetNamespace);
+                writer.WriteStartElement(string.Empty, "Worksheet", SpreadsheetNamespace);
                 writer.WriteAttributeString("ss", "Name", SpreadsheetNamespace, "Resources");
-                writer.WriteStartElement("Table", SpreadsheetNamespace);
+                writer.WriteStartElement(string.Empty, "Table", SpreadsheetNamespace);
 
-                writer.WriteStartElement("Row", SpreadsheetNamespace);
+                writer.WriteStartElement(string.Empty, "Row", SpreadsheetNamespace);
                 WriteExcelCell(writer, "String", I18nUtils.GetString("UIStrings", "Elements"), null);
                 WriteExcelCell(writer, "String", I18nUtils.GetString("UIStrings", "ResourceID"), null);
                 foreach (string language in languages)
@@ -104,7 +104,7 @@ namespace RenreNor.DAL
 
                 foreach (KeyValuePair<int, ExportedResource> resource in resources)
                 {
-                    writer.WriteStartElement("Row", SpreadsheetNamespace);
+                    writer.WriteStartElement(string.Empty, "Row", SpreadsheetNamespace);
                     WriteExcelCell(writer, "String", string.Join(", ", resource.Value.Elements), null);
                     WriteExcelCell(writer, "Number", resource.Key.ToString(), resource.Value.Comment);
                     foreach (string language in languages)
@@ -273,18 +273,18 @@ namespace RenreNor.DAL
         /// </summary>
         private static void WriteExcelCell(XmlWriter writer, string type, string value, string comment)
         {
-            writer.WriteStartElement("Cell", SpreadsheetNamespace);
+            writer.WriteStartElement(string.Empty, "Cell", SpreadsheetNamespace);
             if (value != null)
             {
-                writer.WriteStartElement("Data", SpreadsheetNamespace);
+                writer.WriteStartElement(string.Empty, "Data", SpreadsheetNamespace);
                 writer.WriteAttributeString("ss", "Type", SpreadsheetNamespace, type);
                 writer.WriteString(value.Replace("<", "&lt;").Replace(">", "&gt;"));
                 writer.WriteEndElement();
             }
             if (!string.IsNullOrEmpty(comment))
             {
-                writer.WriteStartElement("Comment", SpreadsheetNamespace);
-                writer.WriteStartElement("Data", SpreadsheetNamespace);
+                writer.WriteStartElement(string.Empty, "Comment", SpreadsheetNamespace);
+                writer.WriteStartElement(string.Empty, "Data", SpreadsheetNamespace);
                 writer.WriteString(comment.Replace("<", "&lt;").Replace(">", "&gt;"));
                 writer.WriteEndElement();
                 writer.WriteEndElement();
