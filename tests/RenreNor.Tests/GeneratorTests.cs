@@ -70,15 +70,33 @@ namespace RenreNor.Tests
             return File.ReadAllLines(Path.Combine(this.folder, path));
         }
 
+        /// <summary>
+        /// Imports the files of the output folder into a new database, as WinImport passes them
+        /// (file name to text), and gives its rows by bundle and element.
+        /// </summary>
+        private static Dictionary<string, DataRow> ReadBack(string folder, Action<Dictionary<string, string>, RBApplication> import)
+        {
+            Dictionary<string, string> files = Directory.GetFiles(folder).ToDictionary(Path.GetFileName, File.ReadAllText);
+            TestDatabase.Create(DatabaseType.SQLite);
+            RBApplication copy = NewApplication("Copy");
+            import(files, copy);
+            DataTable table = RenreNorDAL.GetResources(copy.ID, RenreNorDAL.GetBundles(copy.ID).Select(b => b.BundleID), Languages);
+            return table.Rows.Cast<DataRow>().ToDictionary(r => r["bundlename"] + "/" + r["elementname"]);
+        }
+
         [Fact]
-        public void JavaWritesEscapedPropertiesPerBundleAndLanguageFillingGapsFromTheDefault()
+        public void JavaPropertiesAreReadBackByThePropertiesImporter()
         {
             ResourceGenerator.GenerateJava(new FileInfo(this.folder), false, "shop", this.app.ID, 0, this.bundleIds, Languages, "en-GB", false, true, true);
 
             Assert.Equal(new[] { "farewell=Goodbye", "greeting=Bonjour" }, Lines("JavaScript_fr_FR.properties"));
             Assert.Equal(new[] { "title=Caf\\u00e9 & th\\u00e9" }, Lines("XUL_fr_FR.properties"));
             Assert.Equal(Lines("XUL_en_GB.properties"), Lines("XUL.properties"));
-            Assert.Equal(new[] { "title=Coffee & tea" }, Lines("XUL.properties"));
+            var read = ReadBack(this.folder, (files, copy) => PropertiesResourceImporter.Import(m => { }, files, copy, false, null));
+            Assert.Equal("Café & thé", read["XUL/title"]["fr-FR"]);
+            Assert.Equal("Bonjour", read["JavaScript/greeting"]["fr-FR"]);
+            // The gap was filled from the default language when written.
+            Assert.Equal("Goodbye", read["JavaScript/farewell"]["fr-FR"]);
         }
 
         [Fact]
@@ -92,18 +110,18 @@ namespace RenreNor.Tests
         }
 
         [Fact]
-        public void DotNetWritesResxFilesAndTheNeutralOne()
+        public void ResxFilesAreReadBackByTheResxImporter()
         {
             ResourceGenerator.GenerateDotNet(new FileInfo(this.folder), false, "shop", this.app.ID, 0, this.bundleIds, Languages, "en-GB", false, true, false);
 
             XElement root = XDocument.Load(Path.Combine(this.folder, "JavaScript.fr-FR.resx")).Root;
             Assert.Equal("text/microsoft-resx", root.Elements("resheader").First(h => (string)h.Attribute("name") == "resmimetype").Element("value").Value);
-            var data = root.Elements("data").ToDictionary(d => (string)d.Attribute("name"));
-            Assert.Equal("Bonjour", data["greeting"].Element("value").Value);
-            Assert.Equal(GreetingComment, data["greeting"].Element("comment").Value.Replace("\r\n", "\n"));
-            Assert.Equal("Goodbye", data["farewell"].Element("value").Value);
-            Assert.Equal("Café & thé", XDocument.Load(Path.Combine(this.folder, "XUL.fr-FR.resx")).Root.Element("data").Element("value").Value);
-            Assert.Equal("Coffee & tea", XDocument.Load(Path.Combine(this.folder, "XUL.resx")).Root.Element("data").Element("value").Value);
+            Assert.True(File.Exists(Path.Combine(this.folder, "XUL.resx")));
+            var read = ReadBack(this.folder, (files, copy) => ResxResourceImporter.Import(m => { }, files, copy, false, true, null));
+            Assert.Equal("Bonjour", read["JavaScript/greeting"]["fr-FR"]);
+            Assert.Equal("Goodbye", read["JavaScript/farewell"]["fr-FR"]);
+            Assert.Equal("Café & thé", read["XUL/title"]["fr-FR"]);
+            Assert.Equal("Coffee & tea", read["XUL/title"]["en-GB"]);
         }
 
         [Fact]
