@@ -1,6 +1,5 @@
 using System.Windows.Controls;
-using Microsoft.Windows.Controls;
-using Microsoft.Windows.Controls.Primitives;
+using System.Windows.Controls.Primitives;
 
 namespace RenreNor.Express
 {

@@ -29,7 +29,7 @@ namespace RenreNor.Express
         {
             id = -1;
             comment = string.Empty;
-            translations = new ObservableSortedDictionary<string, RBTranslation>( new RenreNor.Core.Comparers.LanguageNameDictionaryComparer() );
+            translations = new ObservableSortedDictionary<string, RBTranslation>( new RenreNor.Core.Comparers.LanguageNameDictionaryComparer( RenreNor.Core.Comparers.LanguageNameDictionaryComparer.CompareMode.Keys ) );
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace RenreNor.Express
         {
             this.id = resource.ID;
             this.comment = resource.Comment;
-            translations = new ObservableSortedDictionary<string, RBTranslation>( new RenreNor.Core.Comparers.LanguageNameDictionaryComparer() );
+            translations = new ObservableSortedDictionary<string, RBTranslation>( new RenreNor.Core.Comparers.LanguageNameDictionaryComparer( RenreNor.Core.Comparers.LanguageNameDictionaryComparer.CompareMode.Keys ) );
 
             foreach( KeyValuePair<string, RBTranslation> tran in resource.Translations )
             {

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using RenreNor.Core;
 using RenreNor.Core.Comparers;
-using Microsoft.Windows.Controls;
 
 namespace RenreNor.Express
 {

@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.ComponentModel;
 using RenreNor.DAL;
-using ixsato.Windows;
 using RenreNor.Express.Converters;
 using RenreNor.Core;
 

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using RenreNor.Core;
-using RenreNor.Core.Constants;
+using static RenreNor.Core.Constants;
 using RenreNor.DAL;
 
 using Microsoft.Win32;

@@ -14,12 +14,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml;
-using LocalizeExtension;
 using Microsoft.Win32;
 using ICSharpCode.SharpZipLib.Zip;
 using RenreNor.Core;
 using RenreNor.Core.Comparers;
-using RenreNor.Core.Constants;
+using static RenreNor.Core.Constants;
 using RenreNor.DAL;
 using RenreNor.DAL.Import;
 
