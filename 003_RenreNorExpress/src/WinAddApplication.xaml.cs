@@ -469,15 +469,15 @@ namespace RenreNor.Express
                     if (DialogBox.Show(message, "Delete Bundles", DialogBox.DialogBoxType.YesNo,
                                    DialogBox.DialogBoxIcon.Question) == DialogBox.DialogBoxButton.Yes)
                     {
-                        for (int i = 0; i < lstBundles.SelectedItems.Count; i++)
+                        // The keys copied above are used, as a removed bundle also leaves SelectedItems.
+                        foreach (string key in bundlesToDelete)
                         {
-                            KeyValuePair<string, ChangeableBundle> p = (KeyValuePair<string, ChangeableBundle>)lstBundles.SelectedItems[i];
                             // Unsaved bundles are simply dropped. Saved ones are marked Delete and
                             // removed from the database only when Save runs.
-                            if (p.Value.Mode == ChangeableBundle.ChangeMode.Add)
-                                bundles.Remove((string)p.Key);
+                            if (bundles[key].Mode == ChangeableBundle.ChangeMode.Add)
+                                bundles.Remove(key);
                             else
-                                bundles[p.Key].Mode = ChangeableBundle.ChangeMode.Delete;
+                                bundles[key].Mode = ChangeableBundle.ChangeMode.Delete;
                         }
                     }
                 }

@@ -244,7 +244,7 @@ namespace RenreNor.Express
             if (translations.Count == 2)
             {
                 expTranslations.IsExpanded = true;
-                RenreNorCommands.ExpandAll.Execute(null, null);
+                RenreNorCommands.ExpandAll.Execute(null, this);
             }
 
             // refresh comments in case the chosen resource changed

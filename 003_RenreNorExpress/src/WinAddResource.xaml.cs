@@ -205,7 +205,7 @@ namespace RenreNor.Express
                 {
                     // The save runs on the worker thread; any exception it throws reaches the
                     // completion handler as rwe.Error.
-                    RenreNorDAL.SaveResource(Resource);
+                    RenreNorDAL.SaveResource(Resource.ToRBResource());
                 }
             );
 

@@ -54,7 +54,8 @@ namespace RenreNor.Express {
 			bool ret = true;
 			//Update textboxes with values still writing in them
 			txtName.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-			// File start and file end are not flushed here because they may be left empty.
+			txtFileStart.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+			txtFileEnd.GetBindingExpression(TextBox.TextProperty).UpdateSource();
 			txtFileName.GetBindingExpression(TextBox.TextProperty).UpdateSource();
 			txtFileLine.GetBindingExpression(TextBox.TextProperty).UpdateSource();
 			//Validate inputs

@@ -123,6 +123,7 @@ namespace RenreNor.Express
             }
 
             this.cboLanguage.ItemsSource = langs;
+            this.cboLanguage.SelectedValue = app.DefaultLanguage;
             this.cboBundle.SelectedIndex = 0;
         }
 

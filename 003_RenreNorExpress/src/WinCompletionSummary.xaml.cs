@@ -110,6 +110,7 @@ namespace RenreNor.Express {
 			worker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs rwe) {
 				// Clears the status bar and progress bar whatever the outcome.
 				SetStatus(null, false);
+				Title = "Resource Completion Summary";
 				if (rwe.Error != null) {
 					// A MultipleException gets the dialog overload made for it, with a warning
 					// icon; any other error shows only its message.
@@ -205,7 +206,7 @@ namespace RenreNor.Express {
 										// Loads the flag from the application's resources by the
 										// entry's Image name; any exception while building the
 										// brush is ignored, leaving the bar without a flag.
-										var brush = new ImageBrush(new BitmapImage(new Uri("pack://application:,,/Resources/images/flags/" + completionEntry.Image + ".png", UriKind.RelativeOrAbsolute)));
+										var brush = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/Resources/images/flags/" + completionEntry.Image + ".png", UriKind.RelativeOrAbsolute)));
 										brush.Stretch = Stretch.None;
 										brush.AlignmentX = AlignmentX.Right;
 										brush.AlignmentY = AlignmentY.Center;
