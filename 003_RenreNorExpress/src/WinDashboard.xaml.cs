@@ -1,6 +1,11 @@
 namespace RenreNor.Express {
     using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using System.Linq;
     using System.Windows;
+    using RenreNor.Core;
+    using RenreNor.Core.Comparers;
     using RenreNor.DAL;
 
     /// <summary>
@@ -28,6 +33,56 @@ namespace RenreNor.Express {
                 lstApplications.ItemsSource = null;
                 DialogBox.ShowAlert(this, "Error connecting to the database: " + ex.Message, "Database Error");
             }
+        }
+
+        /// <summary>
+        /// Opens the resources grid of the chosen application, with its bundles (ID to name, in
+        /// name order) and every one of its languages, the default among them, as a culture.
+        /// </summary>
+        private void OpenResources(object sender, RoutedEventArgs e) {
+            RBApplication app = lstApplications.SelectedItem as RBApplication;
+            if (app == null) {
+                DialogBox.ShowAlert(this, "Choose an application first.", "Resources");
+                return;
+            }
+            ObservableSortedDictionary<string, string> bundles = new ObservableSortedDictionary<string, string>(new DictionaryValueComparer());
+            foreach (KeyValuePair<string, string> bundle in app.Bundles) {
+                bundles.Add(bundle.Key, bundle.Value);
+            }
+            ObservableSortedDictionary<string, CultureInfo> languages = new ObservableSortedDictionary<string, CultureInfo>(new CultureInfoEnglshNameComparer(), new StringEqualityComparer());
+            foreach (string language in app.Languages.Concat(new string[] { app.DefaultLanguage })) {
+                CultureInfo culture = Utils.GetCultureInfo(language);
+                if (culture != null && !languages.ContainsKey(language)) {
+                    languages.Add(language, culture);
+                }
+            }
+            new WinResourcesGrid(new ObservableApplication(app), bundles, languages) { Owner = this }.Show();
+        }
+
+        private void OpenApplications(object sender, RoutedEventArgs e) {
+            new WinApplications { Owner = this }.ShowDialog();
+            LoadApplications();
+        }
+
+        private void OpenTemplates(object sender, RoutedEventArgs e) {
+            new WinTemplates { Owner = this }.ShowDialog();
+            LoadApplications();
+        }
+
+        private void OpenSummary(object sender, RoutedEventArgs e) {
+            WinSelectApplication select = new WinSelectApplication("Resource Summary", "View Summary", false) { Owner = this };
+            if (select.ShowDialog() == true) {
+                string[] applicationIds = select.SelectedApplications.Select(app => app.ID).ToArray();
+                new WinCompletionSummary(applicationIds, select.IncludeNotInUse) { Owner = this }.Show();
+            }
+        }
+
+        private void OpenDuplicates(object sender, RoutedEventArgs e) {
+            new WinDuplicateResources { Owner = this }.ShowDialog();
+        }
+
+        private void OpenUnused(object sender, RoutedEventArgs e) {
+            new WinUnusedResources { Owner = this }.ShowDialog();
         }
 
         private void OpenSettings(object sender, RoutedEventArgs e) {
