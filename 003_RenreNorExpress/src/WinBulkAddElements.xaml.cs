@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using RenreNor.Core;
 using RenreNor.Core.Comparers;
-using Microsoft.Windows.Controls;
 
 namespace RenreNor.Express
 {
@@ -124,6 +123,7 @@ namespace RenreNor.Express
             }
 
             this.cboLanguage.ItemsSource = langs;
+            this.cboLanguage.SelectedValue = app.DefaultLanguage;
             this.cboBundle.SelectedIndex = 0;
         }
 
