@@ -45,5 +45,23 @@ namespace RenreNor.Express {
         private void OpenHelp(object sender, RoutedEventArgs e) {
             WPFUtils.OpenHelp(null);
         }
+
+        private void OpenImport(object sender, RoutedEventArgs e) {
+            ShowImport(Core.Constants.DataType.XML);
+        }
+
+        private void OpenImportTranslations(object sender, RoutedEventArgs e) {
+            ShowImport(Core.Constants.DataType.TranslationDb);
+        }
+
+        /// <summary>
+        /// The type only preselects WinImport's type list, where the user can also choose to have
+        /// it detected; an import can add applications, so they are reloaded.
+        /// </summary>
+        private void ShowImport(Core.Constants.DataType type) {
+            if (new WinImport(type) { Owner = this }.ShowDialog() == true) {
+                LoadApplications();
+            }
+        }
     }
 }

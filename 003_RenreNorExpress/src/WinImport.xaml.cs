@@ -19,7 +19,7 @@ using Microsoft.Win32;
 using ICSharpCode.SharpZipLib.Zip;
 using RenreNor.Core;
 using RenreNor.Core.Comparers;
-using RenreNor.Core.Constants;
+using static RenreNor.Core.Constants;
 using RenreNor.DAL;
 using RenreNor.DAL.Import;
 
@@ -61,13 +61,18 @@ namespace RenreNor.Express {
 
             // if user pressed import translations wizard, it wont be selected, so do this
             if (lstType.SelectedValue == null) {
-                // Only TranslationDb has a Tag ("rbt") that differs from its enum name. Any other
-                // unmatched type stays unselected, and lstType's declared SelectedIndex is 0
-                // ("auto").
+                // TranslationDb, XMLSpreadsheet and GnuPo have Tags that differ from their enum
+                // names.
                 switch (type.ToString().ToLower()) {
 
                     case "translationdb":
                         lstType.SelectedValue = "rbt";
+                        break;
+                    case "xmlspreadsheet":
+                        lstType.SelectedValue = "xmlxls";
+                        break;
+                    case "gnupo":
+                        lstType.SelectedValue = "po";
                         break;
                 }
             }
@@ -680,8 +685,8 @@ namespace RenreNor.Express {
                                 break;
                         }
                     } catch (Exception e) {
-                        // An import exception is stored as the result, so rwe.Error stays null and
-                        // this message is neither shown nor logged by the completion handler.
+                        // An import exception is stored as the result, which the completion
+                        // handler shows.
                         dwe.Result = e.Message;
                     }
                 };
@@ -691,6 +696,8 @@ namespace RenreNor.Express {
                     // so the importer runs until it returns and this handler then runs as usual.
                     if (rwe.Error != null) {
                         DialogBox.ShowAlert(this, rwe.Error.Message, "Error");
+                    } else if (rwe.Result is string) {
+                        DialogBox.ShowAlert(this, (string)rwe.Result, "Error");
                     }
 
                     // get rid of progress
