@@ -63,5 +63,16 @@ namespace RenreNor.Express {
                 LoadApplications();
             }
         }
+
+        /// <summary>
+        /// Opens WinGenerate for the chosen application, if one is chosen.
+        /// </summary>
+        private void OpenGenerate(object sender, RoutedEventArgs e) {
+            WinGenerate generate = new WinGenerate { Owner = this };
+            if (lstApplications.SelectedItem != null) {
+                generate.SelectedApplication = new ObservableApplication((Core.RBApplication)lstApplications.SelectedItem);
+            }
+            generate.ShowDialog();
+        }
     }
 }

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using RenreNor.Core;
-using RenreNor.Core.Constants;
+using static RenreNor.Core.Constants;
 using RenreNor.DAL;
 
 using Microsoft.Win32;
@@ -33,6 +33,7 @@ namespace RenreNor.Express
         {
             this.InitializeComponent();
 
+            this.applicationSelector.PropertyChanged += this.AppSelector_PropertyChanged;
             // Shows a loading indicator while the selector fetches applications, and hides it when
             // it finishes.
             this.applicationSelector.IsBusy += delegate(bool busy)
@@ -214,7 +215,6 @@ namespace RenreNor.Express
             bool zipOutput = this.chkZipOutput.IsChecked == true;
             bool escapeUnicode = this.chkEscapeUnicode.IsChecked == true;
             bool generateNeutral = this.chkOutputNeutral.IsChecked == true;
-            int formatIndex = this.lstFormat.SelectedIndex;
             string format = this.lstFormat.SelectedValue as string;
 
             // Zip output names a file, so its containing folder is remembered; folder output keeps
@@ -233,13 +233,9 @@ namespace RenreNor.Express
 
             worker.DoWork += (s, dwe) =>
             {
-                // Indices below the ResourceType count are taken as built-in formats, and any
-                // later list entry as a custom template; this relies on the DAL listing the
-                // built-in types first and in enum order.
-                if (formatIndex < Enum.GetValues(typeof(ResourceType)).Length)
+                // A built-in format's value is its ResourceType name, a template's its ID.
+                if (Enum.IsDefined(typeof(ResourceType), format))
                 {
-                    // The list's key must match a ResourceType name exactly, or Enum.Parse throws
-                    // and the worker reports the error.
                     ResourceType type = ((ResourceType)Enum.Parse(typeof(ResourceType), format));
 
                     switch (type)
@@ -293,6 +289,10 @@ namespace RenreNor.Express
                             ResourceGenerator.GeneratePO(outputFile,
                                 zipOutput, app.ApplicationName, app.ID, threshold, bundleNames,
                                 languageNames, app.DefaultLanguage, includeSummary);
+                            break;
+                        default:
+                            // The list also holds the formats that only name an icon.
+                            dwe.Result = "There is no generator for this format.";
                             break;
                     }
                 }
