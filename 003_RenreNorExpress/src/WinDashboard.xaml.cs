@@ -74,5 +74,17 @@ namespace RenreNor.Express {
             }
             generate.ShowDialog();
         }
+
+        private void OpenExportXml(object sender, RoutedEventArgs e) {
+            new WinExport(Core.Constants.DataType.xml) { Owner = this }.ShowDialog();
+        }
+
+        private void OpenExportExcel(object sender, RoutedEventArgs e) {
+            new WinExport(Core.Constants.DataType.excel) { Owner = this }.ShowDialog();
+        }
+
+        private void OpenExportRbt(object sender, RoutedEventArgs e) {
+            new WinExport(Core.Constants.DataType.rbt) { Owner = this }.ShowDialog();
+        }
     }
 }
