@@ -100,5 +100,46 @@ namespace RenreNor.Express {
         private void OpenHelp(object sender, RoutedEventArgs e) {
             WPFUtils.OpenHelp(null);
         }
+
+        private void OpenImport(object sender, RoutedEventArgs e) {
+            ShowImport(Core.Constants.DataType.XML);
+        }
+
+        private void OpenImportTranslations(object sender, RoutedEventArgs e) {
+            ShowImport(Core.Constants.DataType.TranslationDb);
+        }
+
+        /// <summary>
+        /// The type only preselects WinImport's type list, where the user can also choose to have
+        /// it detected; an import can add applications, so they are reloaded.
+        /// </summary>
+        private void ShowImport(Core.Constants.DataType type) {
+            if (new WinImport(type) { Owner = this }.ShowDialog() == true) {
+                LoadApplications();
+            }
+        }
+
+        /// <summary>
+        /// Opens WinGenerate for the chosen application, if one is chosen.
+        /// </summary>
+        private void OpenGenerate(object sender, RoutedEventArgs e) {
+            WinGenerate generate = new WinGenerate { Owner = this };
+            if (lstApplications.SelectedItem != null) {
+                generate.SelectedApplication = new ObservableApplication((Core.RBApplication)lstApplications.SelectedItem);
+            }
+            generate.ShowDialog();
+        }
+
+        private void OpenExportXml(object sender, RoutedEventArgs e) {
+            new WinExport(Core.Constants.DataType.xml) { Owner = this }.ShowDialog();
+        }
+
+        private void OpenExportExcel(object sender, RoutedEventArgs e) {
+            new WinExport(Core.Constants.DataType.excel) { Owner = this }.ShowDialog();
+        }
+
+        private void OpenExportRbt(object sender, RoutedEventArgs e) {
+            new WinExport(Core.Constants.DataType.rbt) { Owner = this }.ShowDialog();
+        }
     }
 }
