@@ -4,9 +4,13 @@
  */
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 
@@ -20,6 +24,32 @@ namespace RenreNor.Express {
             string[] parts = (page ?? "index.html").Split(new char[] { '#' }, 2);
             string file = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help"), parts[0]);
             Process.Start(new Uri(file).AbsoluteUri + (parts.Length > 1 ? "#" + parts[1] : string.Empty));
+        }
+
+        /// <summary>
+        /// Fills the choices of a source and a destination language, as WinCreateVariant and
+        /// WinAutoTranslate offer them: the destination may be any culture, since it is usually a
+        /// new language, and the source one of the languages in use, loaded off the UI thread;
+        /// options is enabled once they are there.
+        /// </summary>
+        public static void FillLanguageChoices(Window owner, ComboBox source, ComboBox destination, UIElement options) {
+            destination.ItemsSource = CultureInfo.GetCultures(CultureTypes.AllCultures)
+                .Where(c => c.Name.Length > 0).OrderBy(c => c.EnglishName)
+                .Select(c => new KeyValuePair<string, CultureInfo>(c.Name, c)).ToList();
+
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, dwe) => {
+                dwe.Result = RenreNor.DAL.RenreNorDAL.GetUniqueLanguages().ToList();
+            };
+            worker.RunWorkerCompleted += (s, rwe) => {
+                if (rwe.Error != null) {
+                    DialogBox.ShowAlert(owner, "Error loading languages: " + rwe.Error.Message, "Database Error");
+                    return;
+                }
+                source.ItemsSource = rwe.Result as List<KeyValuePair<string, CultureInfo>>;
+                options.IsEnabled = true;
+            };
+            worker.RunWorkerAsync();
         }
 
         /// <summary>

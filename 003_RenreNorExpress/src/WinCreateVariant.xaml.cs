@@ -23,31 +23,11 @@ namespace RenreNor.Express
         public WinCreateVariant()
         {
             InitializeComponent();
-
-            // Any culture can be the destination, since a variant is usually a new language.
-            this.cboDestination.ItemsSource = CultureInfo.GetCultures(CultureTypes.AllCultures)
-                .Where(c => c.Name.Length > 0).OrderBy(c => c.EnglishName)
-                .Select(c => new KeyValuePair<string, CultureInfo>(c.Name, c)).ToList();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            BackgroundWorker worker = new BackgroundWorker();
-            worker.DoWork += (s, dwe) =>
-            {
-                dwe.Result = RenreNorDAL.GetUniqueLanguages().ToList();
-            };
-            worker.RunWorkerCompleted += (s, rwe) =>
-            {
-                if (rwe.Error != null)
-                {
-                    DialogBox.ShowAlert(this, "Error loading languages: " + rwe.Error.Message, "Database Error");
-                    return;
-                }
-                this.cboSource.ItemsSource = rwe.Result as List<KeyValuePair<string, CultureInfo>>;
-                this.grdOptions.IsEnabled = true;
-            };
-            worker.RunWorkerAsync();
+            WPFUtils.FillLanguageChoices(this, this.cboSource, this.cboDestination, this.grdOptions);
         }
 
         private void CanExecuteStart(object sender, CanExecuteRoutedEventArgs e)
