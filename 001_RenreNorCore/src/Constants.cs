@@ -33,21 +33,10 @@ namespace RenreNor.Core
         }
 
         /// <summary>
-        /// Resource formats. The icon names come first, so that an ignore-case parse of "Java"
-        /// finds JAVA; generation parses case-sensitively and finds Java.
+        /// The resource formats that are generated.
         /// </summary>
         public enum ResourceType
         {
-            [EnumDescription("C#")]
-            CSHARP,
-            [EnumDescription("PHP")]
-            PHP,
-            [EnumDescription("Resource script")]
-            REScript,
-            [EnumDescription("Java resources")]
-            JAVA,
-            [EnumDescription("JSON")]
-            JSON,
             [EnumDescription("Firefox")]
             JavaScript,
             [EnumDescription("Java properties")]

@@ -2,6 +2,7 @@
  * An RBApplication for the windows: made empty or from an application the DAL read, and cloned
  * as an ObservableApplication, so an edited copy keeps its type.
  */
+using System.Collections.Generic;
 using RenreNor.Core;
 
 namespace RenreNor.Express
@@ -27,9 +28,15 @@ namespace RenreNor.Express
             this.Bundles = application.Bundles;
         }
 
+        /// <summary>
+        /// The clone gets its own languages list, so languages changed in an editor that is then
+        /// cancelled stay off the source.
+        /// </summary>
         public new ObservableApplication Clone()
         {
-            return new ObservableApplication(this);
+            ObservableApplication clone = new ObservableApplication(this);
+            clone.Languages = new List<string>(this.Languages);
+            return clone;
         }
     }
 }

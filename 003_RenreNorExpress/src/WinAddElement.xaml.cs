@@ -841,9 +841,9 @@ namespace RenreNor.Express
             editor.ShowDialog();
             if (editor.DialogResult.GetValueOrDefault() && editor.DialogResult.HasValue)
             {
-                // The editor's POData replaces the element's Comment, which is bound to
-                // txtComment.
-                this.Element.Comment = editor.POData;
+                // The editor's POData replaces the text of txtComment, whose two-way binding
+                // carries it on to the element's Comment.
+                this.txtComment.Text = editor.POData;
             }
         }
     }

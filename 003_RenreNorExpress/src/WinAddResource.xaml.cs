@@ -98,6 +98,7 @@ namespace RenreNor.Express
             foreach (KeyValuePair<String, RBTranslation> translation in translations)
             {
                 editor = new TranslationInput(Utils.GetCultureInfo(translation.Key));
+                editor.ShowWordNet = false;
                 // An indexer path such as Translations[fr-FR], with Source set to the resource,
                 // ties each editor to one dictionary entry, so edits land in that entry's
                 // RBTranslation.
@@ -184,7 +185,7 @@ namespace RenreNor.Express
                     {
                         // Going through the property resets DataContext, and PopulateLanguages
                         // rebuilds the editors for the loaded translations.
-                        Resource = new ObservableResource(rwe.Result as RBResource);
+                        Resource = rwe.Result as ObservableResource;
                         PopulateLanguages();
                     }
                     else

@@ -32,7 +32,8 @@ namespace RenreNor.Express
 
         private void CanExecuteStart(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.cboSource.SelectedValue != null && this.cboDestination.SelectedValue != null;
+            // CanExecute can be queried before cboSource is assigned, hence the null check.
+            e.CanExecute = this.cboSource != null && this.cboSource.SelectedValue != null && this.cboDestination.SelectedValue != null;
         }
 
         private void Start(object sender, ExecutedRoutedEventArgs e)

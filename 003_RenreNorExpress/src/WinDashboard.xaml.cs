@@ -102,7 +102,7 @@ namespace RenreNor.Express {
         }
 
         private void OpenImport(object sender, RoutedEventArgs e) {
-            ShowImport(Core.Constants.DataType.XML);
+            ShowImport(null);
         }
 
         private void OpenImportTranslations(object sender, RoutedEventArgs e) {
@@ -110,10 +110,10 @@ namespace RenreNor.Express {
         }
 
         /// <summary>
-        /// The type only preselects WinImport's type list, where the user can also choose to have
-        /// it detected; an import can add applications, so they are reloaded.
+        /// The type only preselects WinImport's type list, where null preselects having it
+        /// detected; an import can add applications, so they are reloaded.
         /// </summary>
-        private void ShowImport(Core.Constants.DataType type) {
+        private void ShowImport(Core.Constants.DataType? type) {
             if (new WinImport(type) { Owner = this }.ShowDialog() == true) {
                 LoadApplications();
             }

@@ -196,6 +196,7 @@ namespace RenreNor.Express
             if( e.OriginalSource is GridViewColumnHeader )
             {
                 GridViewColumn clickedColumn = ( (GridViewColumnHeader)e.OriginalSource ).Column;
+                if( clickedColumn == null ) return;
 
                 // For template columns, the cell template's DataType serves as the sort field; an
                 // empty result disables sorting on that column.

@@ -290,10 +290,6 @@ namespace RenreNor.Express
                                 zipOutput, app.ApplicationName, app.ID, threshold, bundleNames,
                                 languageNames, app.DefaultLanguage, includeSummary);
                             break;
-                        default:
-                            // The list also holds the formats that only name an icon.
-                            dwe.Result = "There is no generator for this format.";
-                            break;
                     }
                 }
                 else

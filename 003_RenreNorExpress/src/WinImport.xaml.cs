@@ -31,8 +31,8 @@ namespace RenreNor.Express {
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="type">The type of data to import</param>
-        public WinImport(DataType type) {
+        /// <param name="type">The type of data to import, or null to have it detected</param>
+        public WinImport(DataType? type) {
             InitializeComponent();
             this.type = type;
             styError = FindResource("ErrorStyle") as Style;
@@ -44,7 +44,7 @@ namespace RenreNor.Express {
         private Style stySuccess;
         private Style styStatus;
         private BackgroundWorker worker;
-        private DataType type;
+        private DataType? type;
         private OpenFileDialog openDlg;
         private Dictionary<string, string> files = new Dictionary<string, string>();
 
@@ -72,6 +72,10 @@ namespace RenreNor.Express {
                         break;
                     case "gnupo":
                         lstType.SelectedValue = "po";
+                        break;
+                    // A null type's name is empty: the type is detected.
+                    case "":
+                        lstType.SelectedValue = "auto";
                         break;
                 }
             }

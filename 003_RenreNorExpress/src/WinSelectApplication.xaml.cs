@@ -63,7 +63,8 @@ namespace RenreNor.Express
 
         private void CanExecuteAccept(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = this.lstApplications.SelectedItems.Count > 0;
+            // CanExecute can be queried before lstApplications is assigned, hence the null check.
+            e.CanExecute = this.lstApplications != null && this.lstApplications.SelectedItems.Count > 0;
         }
 
         private void Accept(object sender, ExecutedRoutedEventArgs e)
