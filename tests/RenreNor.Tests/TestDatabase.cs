@@ -27,6 +27,8 @@ namespace RenreNor.Tests
         public static TestDatabase Create(DatabaseType type)
         {
             TestDatabase config = new TestDatabase { DBMode = type, TablePrefix = "rn_" };
+            // Every test makes a database first, so the folder for its files is made here.
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "renrenor-tests"));
             if (type == DatabaseType.SQLite)
             {
                 config.DBPath = Path.Combine(Path.GetTempPath(), "renrenor-tests", Guid.NewGuid().ToString("N") + ".db");
