@@ -1939,8 +1939,7 @@ namespace RenreNor.DAL {
                             // make sure all applications share the same default language
                             string newDefaultLang;
                             command.CommandText = getApplicationsSql;
-                            {
-                                DbDataReader reader = command.ExecuteReader();
+                            using(DbDataReader reader = command.ExecuteReader()) {
                                 while(reader.Read()) {
                                     newDefaultLang = reader["defaultlanguage"].ToString();
                                     if(defaultLang == null) {

@@ -228,7 +228,7 @@ namespace RenreNor.Express {
                                     sb.Remove(0, sb.Length);
 
                                     StreamReader r = new StreamReader(zipStream);
-                                    string markup = r.ReadToEnd();
+                                    string markup = r.ReadToEnd().Replace("\r", ""); // as for single files
                                     files.Add(entry.Name, markup);
 
                                     // Detection runs only until a type is found. Later entries of

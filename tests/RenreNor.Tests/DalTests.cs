@@ -258,6 +258,19 @@ namespace RenreNor.Tests
         }
 
         [Fact]
+        public void RefusesACombinedSummaryOfDifferentDefaultLanguagesWithoutLockingSQLite()
+        {
+            RBApplication sample = Sample(DatabaseType.SQLite);
+            RBApplication other = new RBApplication("Other App") { ApplicationName = "other", DefaultLanguage = "de-DE" };
+            RenreNorDAL.AddApplication(other);
+
+            MultipleException refused = Assert.Throws<MultipleException>(() => RenreNorDAL.GetResourceCompletionSummary(new[] { sample.ID, other.ID }, false, true));
+            Assert.Contains("Default language must be the same", refused.Message);
+            RenreNorDAL.AddApplication(new RBApplication("Third App") { ApplicationName = "third", DefaultLanguage = "en-US" });
+            Assert.Equal(3, RenreNorDAL.GetApplications(false).Count);
+        }
+
+        [Fact]
         public void SavesListsGetsAndDeletesTemplates()
         {
             Sample(DatabaseType.SQLite);

@@ -71,6 +71,26 @@ namespace RenreNor.Tests
         [Theory]
         [InlineData(DatabaseType.SQLite)]
         [InlineData(DatabaseType.MySQL)]
+        public void KeepsEachPoCommentOnItsLanguageAndSkipsUntranslatedPlurals(DatabaseType type)
+        {
+            RBApplication sample = Sample(type);
+            Dictionary<string, string> files = new Dictionary<string, string>
+            {
+                { "beans/fr-FR.po", "msgid \"Bean\"\nmsgid_plural \"Beans\"\nmsgstr[0] \"Grain\"\nmsgstr[1] \"Grains\"\n" },
+                { "beans/de-DE.po", "# Checked by the translator\nmsgid \"Bean\"\nmsgid_plural \"Beans\"\nmsgstr[0] \"Bohne\"\nmsgstr[1] \"\"\n" }
+            };
+
+            PoResourceImporter.Import(log.Add, files, sample, false);
+
+            AssertNoErrors();
+            List<string> rows = ImporterTests.Sql("SELECT r.language, r.translation, r.translatorcomment FROM rn_elements e JOIN rn_resources r ON e.resourceid = r.resourceid"
+                + " WHERE e.elementname LIKE 'Bean-%' ORDER BY e.elementname, r.language");
+            Assert.Equal(new[] { "de-DE|Bohne|Checked by the translator", "en-US|Bean|NULL", "fr-FR|Grain|NULL", "en-US|Beans|NULL", "fr-FR|Grains|NULL" }, rows.Select(r => r.Trim()));
+        }
+
+        [Theory]
+        [InlineData(DatabaseType.SQLite)]
+        [InlineData(DatabaseType.MySQL)]
         public void ImportsTheSelectedLanguagesOfATranslationDatabase(DatabaseType type)
         {
             Sample(type);

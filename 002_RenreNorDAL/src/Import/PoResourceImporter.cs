@@ -90,8 +90,7 @@ namespace RenreNor.DAL.Import {
                     meta.Add(identifier, new Dictionary<string, POMetaData>());
                 }
                 
-                // Entries are separated by blank lines. A file with "\r\n" line endings has no
-                // "\n\n" sequence, so its whole content becomes one chunk.
+                // Entries are separated by blank lines; the caller strips "\r" from the text.
                 string[] chunks = kvp.Value.Split(new string[]{"\n\n"}, StringSplitOptions.RemoveEmptyEntries);
                 foreach(string chunk in chunks){
                     
@@ -558,6 +557,7 @@ namespace RenreNor.DAL.Import {
                                 if(!md5Translation.Value.ContainsKey(application.DefaultLanguage) && m.UntranslatedString.Length > 0){
                                     cmdUpsertResource.Parameters["@language"].Value = application.DefaultLanguage;
                                     cmdUpsertResource.Parameters["@translation"].Value = m.UntranslatedString;
+                                    cmdUpsertResource.Parameters["@comment"].Value = m.TranslatorsComments.ContainsKey(application.DefaultLanguage) ? (object)m.TranslatorsComments[application.DefaultLanguage] : DBNull.Value;
                                     try {
                                         cmdUpsertResource.ExecuteNonQuery();
                                         updated++;
@@ -610,11 +610,12 @@ namespace RenreNor.DAL.Import {
                                         }
                                         
                                         // The default language gets the msgid_plural text when no
-                                        // file supplied that form for it.
-                                        if(!pluralKVP.Value.ContainsKey(application.DefaultLanguage)){
+                                        // file supplied that form for it, or left it empty.
+                                        if(!pluralKVP.Value.ContainsKey(application.DefaultLanguage) || pluralKVP.Value[application.DefaultLanguage].Length == 0){
                                             // default language missing
                                             cmdUpsertResource.Parameters["@language"].Value = application.DefaultLanguage;
                                             cmdUpsertResource.Parameters["@translation"].Value = m.UntranslatedPlural;
+                                            cmdUpsertResource.Parameters["@comment"].Value = m.TranslatorsComments.ContainsKey(application.DefaultLanguage) ? (object)m.TranslatorsComments[application.DefaultLanguage] : DBNull.Value;
                                             try {
                                                 cmdUpsertResource.ExecuteNonQuery();
                                                 updated++;
@@ -623,11 +624,13 @@ namespace RenreNor.DAL.Import {
                                                 log.Invoke(new StatusMessage(exc.Message, StatusMessage.StatusMessageType.Error));
                                             }
                                         }
-                                        // The translator comment parameter keeps whatever value
-                                        // was last set for the main element.
+                                        // Each form gets its language's translator comment; an
+                                        // untranslated form is not stored, as for the singular.
                                         foreach(KeyValuePair<string, string> langTr in pluralKVP.Value){
+                                            if(langTr.Value.Length == 0) continue;
                                             cmdUpsertResource.Parameters["@language"].Value = langTr.Key;
                                             cmdUpsertResource.Parameters["@translation"].Value = langTr.Value;
+                                            cmdUpsertResource.Parameters["@comment"].Value = m.TranslatorsComments.ContainsKey(langTr.Key) ? (object)m.TranslatorsComments[langTr.Key] : DBNull.Value;
                                             try {
                                                 cmdUpsertResource.ExecuteNonQuery();
                                                 updated++;
