@@ -536,13 +536,7 @@ namespace RenreNor.DAL.Import {
                                 foreach(KeyValuePair<string, string> langTr in md5Translation.Value){
                                     cmdUpsertResource.Parameters["@language"].Value = langTr.Key;
                                     cmdUpsertResource.Parameters["@translation"].Value = langTr.Value;
-                                    if(m.TranslatorsComments.ContainsKey(langTr.Key)){
-                                        // Translator comments are per language; a language with no
-                                        // comment is written as NULL.
-                                        cmdUpsertResource.Parameters["@comment"].Value = m.TranslatorsComments[langTr.Key];
-                                    } else {
-                                        cmdUpsertResource.Parameters["@comment"].Value = DBNull.Value;
-                                    }
+                                    cmdUpsertResource.Parameters["@comment"].Value = TranslatorComment(m, langTr.Key);
                                     try {
                                         cmdUpsertResource.ExecuteNonQuery();
                                         // Counts rows written, not elements.
@@ -557,7 +551,7 @@ namespace RenreNor.DAL.Import {
                                 if(!md5Translation.Value.ContainsKey(application.DefaultLanguage) && m.UntranslatedString.Length > 0){
                                     cmdUpsertResource.Parameters["@language"].Value = application.DefaultLanguage;
                                     cmdUpsertResource.Parameters["@translation"].Value = m.UntranslatedString;
-                                    cmdUpsertResource.Parameters["@comment"].Value = m.TranslatorsComments.ContainsKey(application.DefaultLanguage) ? (object)m.TranslatorsComments[application.DefaultLanguage] : DBNull.Value;
+                                    cmdUpsertResource.Parameters["@comment"].Value = TranslatorComment(m, application.DefaultLanguage);
                                     try {
                                         cmdUpsertResource.ExecuteNonQuery();
                                         updated++;
@@ -615,7 +609,7 @@ namespace RenreNor.DAL.Import {
                                             // default language missing
                                             cmdUpsertResource.Parameters["@language"].Value = application.DefaultLanguage;
                                             cmdUpsertResource.Parameters["@translation"].Value = m.UntranslatedPlural;
-                                            cmdUpsertResource.Parameters["@comment"].Value = m.TranslatorsComments.ContainsKey(application.DefaultLanguage) ? (object)m.TranslatorsComments[application.DefaultLanguage] : DBNull.Value;
+                                            cmdUpsertResource.Parameters["@comment"].Value = TranslatorComment(m, application.DefaultLanguage);
                                             try {
                                                 cmdUpsertResource.ExecuteNonQuery();
                                                 updated++;
@@ -630,7 +624,7 @@ namespace RenreNor.DAL.Import {
                                             if(langTr.Value.Length == 0) continue;
                                             cmdUpsertResource.Parameters["@language"].Value = langTr.Key;
                                             cmdUpsertResource.Parameters["@translation"].Value = langTr.Value;
-                                            cmdUpsertResource.Parameters["@comment"].Value = m.TranslatorsComments.ContainsKey(langTr.Key) ? (object)m.TranslatorsComments[langTr.Key] : DBNull.Value;
+                                            cmdUpsertResource.Parameters["@comment"].Value = TranslatorComment(m, langTr.Key);
                                             try {
                                                 cmdUpsertResource.ExecuteNonQuery();
                                                 updated++;
@@ -678,6 +672,13 @@ namespace RenreNor.DAL.Import {
                 // Closing the connection is best effort; any error while closing is ignored.
                 if(db != null && db.Connected) try { db.CloseConnection(); } catch {}
             }
+        }
+        
+        /// <summary>
+        /// Translator comments are per language; a language with no comment is written as NULL.
+        /// </summary>
+        private static object TranslatorComment(POMetaData m, string language){
+            return m.TranslatorsComments.ContainsKey(language) ? (object)m.TranslatorsComments[language] : DBNull.Value;
         }
     }
 }
