@@ -85,11 +85,11 @@ namespace RenreNor.Core
         string tableLetters = "ABCEDFGHIJKLMNOPQRSTUVWXYZ0123456789~_-";
         string tableLettersAlpha = "ABCEDFGHIJKLMNOPQRSTUVWXYZ";
 
-        id.Append(tableLetters[seed.Next(tableLettersAlpha.Length - 1)]);
+        id.Append(tableLetters[seed.Next(tableLettersAlpha.Length)]);
 
         for (int i = 1; i < length; i++)
         {
-          id.Append(tableLetters[seed.Next(tableLetters.Length - 1)]);
+          id.Append(tableLetters[seed.Next(tableLetters.Length)]);
         }
       }
       else
@@ -100,7 +100,7 @@ namespace RenreNor.Core
 
         for (int i = 0; i < length; i++)
         {
-          id.Append(table[seed.Next(table.Length - 1)]);
+          id.Append(table[seed.Next(table.Length)]);
         }
       }
 
@@ -364,7 +364,7 @@ namespace RenreNor.Core
           }
           else
           {
-            dataSB.Append("\\u" + Convert.ToString((surrogate << 10) + (cInt - 0xDC00) + 0x10000, 16).PadLeft(6, '0'));
+            dataSB.Append("\\u" + Convert.ToString(surrogate + 0xD800, 16) + "\\u" + Convert.ToString(cInt, 16));
           }
         }
         else
@@ -483,7 +483,7 @@ namespace RenreNor.Core
       DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
       dt = dt.AddSeconds(secondsSince1970);
 
-      dt = dt.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(dt).Hours);
+      dt = dt.Add(TimeZone.CurrentTimeZone.GetUtcOffset(dt));
 
       return dt;
     }

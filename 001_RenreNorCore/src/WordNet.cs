@@ -47,9 +47,12 @@ namespace RenreNor.Core
       request.KeepAlive = true;
       request.Method = "GET";
 
-      WebResponse response = request.GetResponse();
-      StreamReader sr = new StreamReader(response.GetResponseStream());
-      string result = sr.ReadToEnd();
+      string result;
+      using (WebResponse response = request.GetResponse())
+      using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+      {
+        result = sr.ReadToEnd();
+      }
 
       if (result.Contains("<h3>Your search did not return any results.</h3>"))
       {

@@ -27,7 +27,7 @@ namespace RenreNor.Tests
         public void JavaEscapingWritesNonAsciiAndAstralCharactersAsUnicodeEscapes()
         {
             Assert.Equal("Gr\\u00fc\\u00dfe!", Utils.UnicodeEscape("Grüße!"));
-            Assert.Equal("a\\u01f600", Utils.UnicodeEscape("a\U0001F600"));
+            Assert.Equal("a\\ud83d\\ude00", Utils.UnicodeEscape("a\U0001F600"));
         }
 
         [Fact]
