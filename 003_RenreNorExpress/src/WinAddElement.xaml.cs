@@ -274,9 +274,12 @@ namespace RenreNor.Express
             worker = new BackgroundWorker();
 
             SetStatus("Loading translator comments...");
+            // The resource id is read on the UI thread; Element looks up a window resource, which
+            // DoWork on a pool thread must not touch.
+            int resourceId = Element.Resource.ID;
             worker.DoWork += new DoWorkEventHandler(delegate(object s, DoWorkEventArgs dwe)
             {
-                Dictionary<string, string> comments = RenreNorDAL.GetTranslatorComments(Element.Resource.ID, languages.Keys.ToArray());
+                Dictionary<string, string> comments = RenreNorDAL.GetTranslatorComments(resourceId, languages.Keys.ToArray());
                 dwe.Result = comments;
             });
 
@@ -330,13 +333,13 @@ namespace RenreNor.Express
             }
             worker = new BackgroundWorker();
 
-            WinProgress progress = new WinProgress("Loading resource...", true); // no cancel button
             // SelectedValue is checked twice, once before and once after the wait, because the
             // dispatcher pumped during the wait can run handlers that clear the selection.
             if (cboResource.SelectedValue == null)
             {
                 return;
             }
+            WinProgress progress = new WinProgress("Loading resource...", true); // no cancel button
             // The resource id is read on the UI thread; DoWork runs on a pool thread and must not
             // touch the combo box.
             int resourceId = (int)cboResource.SelectedValue;
@@ -405,6 +408,12 @@ namespace RenreNor.Express
                 cboBundle.Focus();
                 return;
             }
+            if (cboResource.SelectedValue == null)
+            {
+                DialogBox.Show(this, "A resource must be selected", "Error", DialogBox.DialogBoxType.OK, DialogBox.DialogBoxIcon.Error);
+                cboResource.Focus();
+                return;
+            }
             if (String.IsNullOrEmpty(Element.Resource.Translations[defaultLanguage].Translation))
             {
                 DialogBox.Show(this, "The default language must be entered", "Error", DialogBox.DialogBoxType.OK, DialogBox.DialogBoxIcon.Error);
@@ -420,7 +429,6 @@ namespace RenreNor.Express
                 }
             }
             // Both ids are read before the worker starts, because DoWork runs off the UI thread.
-            // The cast assumes a resource is selected; a null SelectedValue would throw here.
             int resourceID = (int)cboResource.SelectedValue;
             string bundleID = cboBundle.SelectedValue.ToString();
 
@@ -524,6 +532,7 @@ namespace RenreNor.Express
                 cboResource.SelectionChanged -= new SelectionChangedEventHandler(cboResource_SelectionChanged);
                 Element = ele;
                 cboResource.SelectionChanged += new SelectionChangedEventHandler(cboResource_SelectionChanged);
+                LoadTranslatorComments();
             }
         }
 
@@ -731,6 +740,12 @@ namespace RenreNor.Express
                 else
                 {
                     cboResource.SelectedIndex = 0;
+                    // The selection change starts a load that replaces the resource; wait for it
+                    // so the text goes into the resource that stays.
+                    while (worker != null && worker.IsBusy)
+                    {
+                        this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(delegate { }));
+                    }
                     Element.Resource.Translations[winFindResource.SearchLanguage].Translation = winFindResource.SearchText;
                 }
             }
