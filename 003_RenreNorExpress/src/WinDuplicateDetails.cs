@@ -178,11 +178,11 @@ namespace RenreNor.Express
                 {
                     return;
                 }
-                // If the chosen text is not an integer, TryParse sets preferredResource to 0 and
-                // only an alert is shown. Execution still goes on to the merge below.
+                // If the chosen text is not an integer, an alert is shown and nothing is merged.
                 if (!int.TryParse(dlg.SelectedItem, out preferredResource))
                 {
                     DialogBox.ShowAlert(this, "Invalid ID", "Error");
+                    return;
                 }           
             }
             else
@@ -281,9 +281,7 @@ namespace RenreNor.Express
                         foreach (string dialogName in pair.Value)
                         {
                             TreeViewItem dialogNode = new TreeViewItem();
-                            // String.Format with a single argument treats the dialog name as a
-                            // format string. A name containing an unmatched brace will throw here.
-                            dialogNode.Header = String.Format(dialogName);
+                            dialogNode.Header = dialogName;
                             dialogNode.FontWeight = FontWeights.Normal;
 
                             projectNode.Items.Add(dialogNode);
@@ -320,7 +318,8 @@ namespace RenreNor.Express
             if (e.OriginalSource is GridViewColumnHeader)
             {
                 GridViewColumn column = (e.OriginalSource as GridViewColumnHeader).Column;
-                if (column == null)
+                // Clicks before the duplicates have loaded find no table to sort and are ignored.
+                if (column == null || !(this.lstGrid.DataContext is DataTable))
                 {
                     return;
                 }
@@ -333,18 +332,16 @@ namespace RenreNor.Express
                     return;
                 }
 
-                // Clicks cycle the sort from ascending to descending to unsorted. The descending
-                // state has no template and looks like the initial state, so the next click after
-                // descending sorts ascending again. The descSorted branch is reached only if that
-                // template is set somewhere else.
+                // Clicks cycle the sort from ascending to descending to unsorted, and the header
+                // template shows the current state.
                 if (column.HeaderTemplate == this.ascSorted)
                 {
-                    column.HeaderTemplate = null;
+                    column.HeaderTemplate = this.descSorted;
                     (this.lstGrid.DataContext as DataTable).DefaultView.Sort = headerClicked + " DESC";
                 }
                 else if (column.HeaderTemplate == this.descSorted)
                 {
-                    column.HeaderTemplate = this.ascSorted;
+                    column.HeaderTemplate = null;
                     (this.lstGrid.DataContext as DataTable).DefaultView.Sort = "";
 
                 }

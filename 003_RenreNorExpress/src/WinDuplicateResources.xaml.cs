@@ -196,7 +196,8 @@ namespace RenreNor.Express
             if( e.OriginalSource is GridViewColumnHeader )
             {
                 GridViewColumn clickedColumn = ( (GridViewColumnHeader)e.OriginalSource ).Column;
-                if( clickedColumn == null ) return;
+                // Clicks before any duplicates table is bound find nothing to sort and are ignored.
+                if( clickedColumn == null || !( this.lstDuplicates.DataContext is DataTable ) ) return;
 
                 // For template columns, the cell template's DataType serves as the sort field; an
                 // empty result disables sorting on that column.

@@ -360,9 +360,11 @@ namespace RenreNor.Express {
 
 						if (setFocus) {
 							// The container may not be generated yet for a row just scrolled into
-							// view; the cast result is used without a null check.
+							// view; focus is then left where it is.
 							var container = lstGrid.ItemContainerGenerator.ContainerFromItem(lstGrid.SelectedItem) as ListViewItem;
-							container.Focus();
+							if (container != null) {
+								container.Focus();
+							}
 						}
 					} else if (setFocus) {
 						lstGrid.Focus();
@@ -727,8 +729,11 @@ namespace RenreNor.Express {
 
 			// Refresh the filter
 			var table = lstGrid.DataContext as DataTable;
-			// Assumes a table is already bound; running this before the first load completes fails
-			// on a null table.
+			// No table is bound before the first load completes or after it fails, so there is
+			// nothing to filter.
+			if (table == null) {
+				return;
+			}
 			table.DefaultView.RowFilter = filter.ToString();
 			lstGrid.DataContext = table;
 

@@ -181,14 +181,17 @@ namespace RenreNor.Express {
                                  SetStatus(null, false);
                                  btnDelete.IsEnabled = true;
                                  lstUnusedResources.IsEnabled = true;
+                                 if ( rwe.Error != null ) {
+                                     DialogBox.ShowAlert( this, "Error deleting resources: " + rwe.Error.Message, "Error" );
+                                 }
                                  try {
                                      // Both the DataContext and the selected item can be null
                                      // here; the empty catch leaves the status unset in that case.
                                      int rowCount = ( lstUnusedResources.DataContext as DataTable).DefaultView.Count;
                                      SetStatus( string.Format( "{0} unused {1} for {2}", rowCount, rowCount == 1 ? "resource" : "resources", ((KeyValuePair<string, CultureInfo>)lstLanguages.SelectedItem).Value.EnglishName ), false );
                                  } catch{}
-                                 // Reloads the list for the current language so the deleted rows
-                                 // disappear and the count is recomputed.
+                                 // Reloads the list for the current language, also after a failed
+                                 // delete, so it shows what the database now holds.
                                  NavigationCommands.Refresh.Execute( null, null );
                              };
             SetStatus("Loading...",true);
