@@ -65,8 +65,8 @@ namespace RenreNor.Express {
 					DialogBox.Show(parentWindow, "Database hostname must be entered", "Error", DialogBox.DialogBoxType.OK, DialogBox.DialogBoxIcon.Error);
 					txtDBHost.Focus();
 					valid = false;
-				} else if (!int.TryParse(txtDBPort.Text, out dbPort)) {
-					DialogBox.Show(parentWindow, "Database port must be between 1 and 65536", "Error", DialogBox.DialogBoxType.OK, DialogBox.DialogBoxIcon.Error);
+				} else if (!int.TryParse(txtDBPort.Text, out dbPort) || dbPort < 1 || dbPort > 65535) {
+					DialogBox.Show(parentWindow, "Database port must be between 1 and 65535", "Error", DialogBox.DialogBoxType.OK, DialogBox.DialogBoxIcon.Error);
 					txtDBPort.Focus();
 					valid = false;
 				} else if (string.IsNullOrEmpty(dbUser)) {
@@ -129,9 +129,9 @@ namespace RenreNor.Express {
 					} else {
 						messageReturn = string.Empty;
 					}
-					// No is the default button; answering No rejects the settings, while Yes keeps
-					// valid true even though the test failed.
-					if (!canConnect && DialogBox.Show(parentWindow, string.Format("Could not connect to the database: {0}\n\nContinue Anyway?", messageReturn), "Warning", DialogBox.DialogBoxType.YesNo, DialogBox.DialogBoxIcon.Warning, DialogBox.DialogBoxButton.No) == DialogBox.DialogBoxButton.No) {
+					// No is the default button; any answer but Yes (No, or closing the dialog)
+					// rejects the settings, while Yes keeps valid true even though the test failed.
+					if (!canConnect && DialogBox.Show(parentWindow, string.Format("Could not connect to the database: {0}\n\nContinue Anyway?", messageReturn), "Warning", DialogBox.DialogBoxType.YesNo, DialogBox.DialogBoxIcon.Warning, DialogBox.DialogBoxButton.No) != DialogBox.DialogBoxButton.Yes) {
 						valid = false;
 					}
 				};

@@ -16,7 +16,8 @@ namespace RenreNor.Express {
         public enum DialogBoxType {
             OK, OKCancel, YesNo, YesNoAll, YesNoCancel, AbortRetryCancel
         }
-        private DialogBoxButton result = DialogBoxButton.OK;
+        // A dialog closed without a button (title bar, Alt+F4) gives Cancel.
+        private DialogBoxButton result = DialogBoxButton.Cancel;
         public DialogBoxButton Result { get { return result; } }
 
         private DialogBox(Window owner, string caption, DialogBoxType type, DialogBoxIcon icon, DialogBoxButton defaultResult) {
@@ -194,7 +195,7 @@ namespace RenreNor.Express {
         }
         public static DialogBoxButton Show(Window owner, RenreNor.Core.MultipleException exceptions, string caption, DialogBoxIcon icon) {
             if (exceptions.Errors.Count == 1) {
-                return DialogBox.Show(owner, exceptions.Errors[0], "Error", DialogBoxType.OK, DialogBoxIcon.Error);
+                return DialogBox.Show(owner, exceptions.Errors[0], caption, DialogBoxType.OK, icon);
             } else {
                 List list = new List();
                 FlowDocument doc = new FlowDocument(new Paragraph(new Run("The following errors were encountered:")));
@@ -205,7 +206,7 @@ namespace RenreNor.Express {
                 }
                 doc.Blocks.Add(list);
 
-                DialogBox _win = new DialogBox(owner, doc, caption, true, DialogBoxType.OK, DialogBoxIcon.Error, DialogBoxButton.OK);
+                DialogBox _win = new DialogBox(owner, doc, caption, true, DialogBoxType.OK, icon, DialogBoxButton.OK);
                 if (owner != null && owner.IsVisible)
                     _win.Owner = owner;
                 _win.ShowDialog();
@@ -219,7 +220,7 @@ namespace RenreNor.Express {
             if (owner != null && owner.IsVisible)
                 _win.Owner = owner;
 
-            _win.Show();
+            _win.ShowDialog();
             return _win.Result;
         }
 
