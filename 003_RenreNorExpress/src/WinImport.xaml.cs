@@ -214,42 +214,43 @@ namespace RenreNor.Express {
 
                             if (ext == ".zip") {
                                 // open zip
-                                ZipInputStream zipStream = new ZipInputStream(f.OpenRead());
-                                ZipEntry entry = null;
+                                using (ZipInputStream zipStream = new ZipInputStream(f.OpenRead())) {
+                                    ZipEntry entry = null;
 
-                                // The reader wraps the zip stream without disposing it, so the
-                                // stream stays usable for the next GetNextEntry. Entry names are
-                                // dictionary keys, so the same name appearing twice (in one
-                                // archive or across selected files) throws and ends that file's
-                                // loop.
-                                while ((entry = zipStream.GetNextEntry()) != null) {
+                                    // The reader wraps the zip stream without disposing it, so the
+                                    // stream stays usable for the next GetNextEntry. Entry names are
+                                    // dictionary keys, so the same name appearing twice (in one
+                                    // archive or across selected files) throws and ends that file's
+                                    // loop.
+                                    while ((entry = zipStream.GetNextEntry()) != null) {
 
-                                    // get markup
-                                    sb.Remove(0, sb.Length);
+                                        // get markup
+                                        sb.Remove(0, sb.Length);
 
-                                    StreamReader r = new StreamReader(zipStream);
-                                    string markup = r.ReadToEnd().Replace("\r", ""); // as for single files
-                                    files.Add(entry.Name, markup);
+                                        StreamReader r = new StreamReader(zipStream);
+                                        string markup = r.ReadToEnd().Replace("\r", ""); // as for single files
+                                        files.Add(entry.Name, markup);
 
-                                    // Detection runs only until a type is found. Later entries of
-                                    // other kinds are still stored but do not change the type. An
-                                    // entry with no extension leaves fileType empty, so the next
-                                    // entry is tried.
-                                    if (fileType == string.Empty) {
-                                        // detect file type
-                                        if (ft == "auto") {
-                                            string fullExt = Path.GetExtension(entry.Name);
-                                            if (fullExt.Length > 1) {
-                                                if (fullExt == ".xml") {
-                                                    fileType = DetectXMLType(new KeyValuePair<string, string>(entry.Name, markup));
-                                                } else {
-                                                    // Drops the leading dot, e.g. ".resx" becomes
-                                                    // "resx", which then matches a switch case below.
-                                                    fileType = fullExt.ToLowerInvariant().Substring(1);
+                                        // Detection runs only until a type is found. Later entries of
+                                        // other kinds are still stored but do not change the type. An
+                                        // entry with no extension leaves fileType empty, so the next
+                                        // entry is tried.
+                                        if (fileType == string.Empty) {
+                                            // detect file type
+                                            if (ft == "auto") {
+                                                string fullExt = Path.GetExtension(entry.Name);
+                                                if (fullExt.Length > 1) {
+                                                    if (fullExt.ToLowerInvariant() == ".xml") {
+                                                        fileType = DetectXMLType(new KeyValuePair<string, string>(entry.Name, markup));
+                                                    } else {
+                                                        // Drops the leading dot, e.g. ".resx" becomes
+                                                        // "resx", which then matches a switch case below.
+                                                        fileType = fullExt.ToLowerInvariant().Substring(1);
+                                                    }
                                                 }
+                                            } else {
+                                                fileType = ft;
                                             }
-                                        } else {
-                                            fileType = ft;
                                         }
                                     }
                                 }
@@ -267,10 +268,8 @@ namespace RenreNor.Express {
 
                                     // detect type from extension
                                     if (ext == ".xml") {
-                                        // files.First() is the earliest stored entry, not
-                                        // necessarily this file when several were selected.
-                                        // Dictionary order is not guaranteed either.
-                                        fileType = DetectXMLType(files.First());
+                                        // The type is detected from this file, just stored.
+                                        fileType = DetectXMLType(new KeyValuePair<string, string>(f.Name, files[f.Name]));
                                     } else {
                                         fileType = ext.ToLowerInvariant().Substring(1);
                                     }
@@ -378,23 +377,25 @@ namespace RenreNor.Express {
                         var rbtPath = paths[0];
                         worker.DoWork += (s, dwe) => {
                             // read rbt database for available languages
-                            var rbt = new SQLiteConnection(Database.GetSQLiteConnectionString(rbtPath));
-                            rbt.Open();
-                            using (var cmd = rbt.CreateCommand()) {
-                                cmd.CommandText = "SELECT DISTINCT language FROM resources";
-                                var languagesReader = cmd.ExecuteReader();
-                                var list = new ObservableSortedDictionary<string, CultureInfo>(new CultureInfoEnglshNameComparer(), new StringEqualityComparer());
-                                while (languagesReader.Read()) {
-                                    string language = languagesReader[0].ToString();
-                                    // Empty language values are skipped. The sorted dictionary
-                                    // keys on the code, and Add throws on a duplicate key.
-                                    if (language.Length > 0) {
-                                        list.Add(language, Utils.GetCultureInfo(language));
+                            using (var rbt = new SQLiteConnection(Database.GetSQLiteConnectionString(rbtPath))) {
+                                rbt.Open();
+                                using (var cmd = rbt.CreateCommand()) {
+                                    cmd.CommandText = "SELECT DISTINCT language FROM resources";
+                                    using (var languagesReader = cmd.ExecuteReader()) {
+                                        var list = new ObservableSortedDictionary<string, CultureInfo>(new CultureInfoEnglshNameComparer(), new StringEqualityComparer());
+                                        while (languagesReader.Read()) {
+                                            string language = languagesReader[0].ToString();
+                                            // Empty language values are skipped. The sorted dictionary
+                                            // keys on the code, and Add throws on a duplicate key.
+                                            if (language.Length > 0) {
+                                                list.Add(language, Utils.GetCultureInfo(language));
+                                            }
+                                        }
+                                        languagesReader.Close();
+                                        rbt.Close();
+                                        dwe.Result = list;
                                     }
                                 }
-                                languagesReader.Close();
-                                rbt.Close();
-                                dwe.Result = list;
                             }
                         };
                         worker.RunWorkerCompleted += (s, rwe) => {
@@ -607,7 +608,9 @@ namespace RenreNor.Express {
                 bool filterEnabled = (bool)chkFilter.IsChecked;
                 bool appendLanguages = (bool)chkAppendLanguages.IsChecked;
                 RBApplication selectedApplication = this.lstApplications.SelectedValue as RBApplication;
-                string fileName = txtFilename.Text.Trim();
+                // With several files chosen the box shows "Multiple", so the first of them, whose
+                // languages were listed, is the database imported.
+                string fileName = (txtFilename.IsEnabled || openDlg == null) ? txtFilename.Text.Trim() : openDlg.FileNames[0];
                 string filter = txtFilter.Text.Trim();
                 Dictionary<string, CultureInfo> selectedLanguages = new Dictionary<string,CultureInfo>();
                 
@@ -635,6 +638,10 @@ namespace RenreNor.Express {
                     // marshals each message to ProgressChanged on the UI thread, where LogText may
                     // touch the Span.
                     StatusMessage.StatusChangedEventHandler handler = new StatusMessage.StatusChangedEventHandler(statusMessage => {
+                        // Abort stops the importer at its next message; the exception ends the import.
+                        if (worker.CancellationPending) {
+                            throw new Exception("Aborted");
+                        }
                         worker.ReportProgress(0, statusMessage);
                     });
                     try {
@@ -695,8 +702,7 @@ namespace RenreNor.Express {
                 };
                 worker.RunWorkerCompleted += (s, rwe) => {
 
-                    // Abort requests cancellation only. Nothing here checks CancellationPending,
-                    // so the importer runs until it returns and this handler then runs as usual.
+                    // An aborted import ends with the message "Aborted" as its result.
                     if (rwe.Error != null) {
                         DialogBox.ShowAlert(this, rwe.Error.Message, "Error");
                     } else if (rwe.Result is string) {
