@@ -28,7 +28,7 @@ namespace RenreNor.Express
                 // retried once after scrolling.
                 if (cell == null)
                 {
-                    dataGrid.ScrollIntoView(rowContainer, dataGrid.Columns[column]);
+                    dataGrid.ScrollIntoView(rowContainer.Item, dataGrid.Columns[column]);
                     cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
                 }
                 return cell;

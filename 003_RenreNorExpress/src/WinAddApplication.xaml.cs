@@ -338,7 +338,7 @@ namespace RenreNor.Express
 
             dlg.ValidateInput += new WinInputDialog.ValidateDelegate(() =>
             {
-                if (String.IsNullOrEmpty(dlg.UserInput))
+                if (String.IsNullOrWhiteSpace(dlg.UserInput))
                 {
                     DialogBox.Show(dlg, "Language code cannot be blank", 
                                    "Invalid Language", 

@@ -25,7 +25,7 @@ namespace RenreNor.Express
         bool success;
 
         /// <summary>
-        /// True only when the worker finished without an exception.
+        /// True only when the worker finished without an exception and was not cancelled.
         /// </summary>
         public bool Success { get { return this.success; } }
         #endregion
@@ -55,7 +55,7 @@ namespace RenreNor.Express
                 {
                     DialogBox.ShowAlert(this, rwe.Error.Message, "Error");
                 }
-                else
+                else if (!rwe.Cancelled)
                 {
                     success = true;
                 }

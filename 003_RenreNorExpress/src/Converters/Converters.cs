@@ -186,7 +186,7 @@ namespace RenreNor.Express.Converters {
 				string percent = parameter.ToString();
 				// The last character is stripped and the remaining number is multiplied directly.
 				// So "0.5%" on a 400-wide list gives 200, while "50%" would give 20000.
-				double per = double.Parse(percent.Substring(0, percent.Length - 1));
+				double per = double.Parse(percent.Substring(0, percent.Length - 1), CultureInfo.InvariantCulture);
 				return (lv.ActualWidth * per);
 			}
 			double otherColumnsWidth = 0;

@@ -96,7 +96,7 @@ namespace RenreNor.Express.Validators {
 			string inString = (value ?? string.Empty).ToString();
 
 			// min/max enforcement
-			if ((inString.Length < this.MinimumLength) || ((this.MaximumLength > 0) && (inString.Length > this.MaximumLength))) {
+			if (this.IsEnabled && ((inString.Length < this.MinimumLength) || ((this.MaximumLength > 0) && (inString.Length > this.MaximumLength)))) {
 				result = new ValidationResult(false, this.ErrorMessage);
 			}
 
