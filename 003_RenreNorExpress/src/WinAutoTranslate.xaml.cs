@@ -82,6 +82,7 @@ namespace RenreNor.Express
                     if (worker.CancellationPending)
                     {
                         Log(worker, "Aborted", StatusMessage.StatusMessageType.Error);
+                        dwe.Cancel = true;
                         break;
                     }
                     string id = row["resourceid"].ToString();
