@@ -46,7 +46,8 @@ namespace RenreNor.Tests
             {
                 { "fr-FR.po", "msgid \"\"\nmsgstr \"\"\n\"Language: fr\\n\"\n\n"
                     + "#. shown on the button\n#: src/main.c:42\n#, c-format\nmsgid \"Open %s\"\nmsgstr \"Ouvrir %s\"\n\n"
-                    + "# a translator note\nmsgid \"Close\"\nmsgstr \"Fermer\"\n" }
+                    + "# a translator note\n#: src/main.c:7 lib/close.c\nmsgid \"Close\"\nmsgstr \"Fermer\"\n\n"
+                    + "msgctxt \"menu\"\nmsgid \"Close\"\nmsgstr \"Quitter\"\n" }
             };
 
             PoResourceImporter.Import(log.Add, files, sample, true);
@@ -56,15 +57,16 @@ namespace RenreNor.Tests
             Assert.Equal(new[] { "en-US", "de-DE", "zh-TW", "fr-FR" }, application.Languages);
             string bundle = application.Bundles.Single(b => !b.Value.StartsWith("bundle")).Key;
             DataTable grid = RenreNorDAL.GetResources(sample.ID, new[] { bundle }, new[] { "en-US", "fr-FR" });
-            Assert.Equal(3, grid.Rows.Count);
+            Assert.Equal(4, grid.Rows.Count);
             DataRow open = grid.Select("[en-US] = 'Open %s'").Single();
             Assert.Equal("Ouvrir %s", open["fr-FR"]);
             Assert.StartsWith("main.c-Open%s-", open["elementname"].ToString());
             POMetaData meta = POMetaData.FromCommentsField(open["elementcomment"].ToString());
             Assert.Equal(new[] { "src/main.c:42" }, meta.References);
             Assert.Equal(new[] { "c-format" }, meta.Flags);
-            DataRow close = grid.Select("[en-US] = 'Close'").Single();
-            Assert.Equal("Fermer", close["fr-FR"]);
+            DataRow close = grid.Select("[en-US] = 'Close' AND [fr-FR] = 'Fermer'").Single();
+            Assert.StartsWith("close.c-Close-", close["elementname"].ToString());
+            Assert.StartsWith("menu-Close-", grid.Select("[fr-FR] = 'Quitter'").Single()["elementname"].ToString());
             Assert.Equal("a translator note", RenreNorDAL.GetTranslatorComments(Convert.ToInt32(close["resourceid"]), new[] { "fr-FR" })["fr-FR"].Trim());
         }
 
@@ -83,9 +85,17 @@ namespace RenreNor.Tests
             PoResourceImporter.Import(log.Add, files, sample, false);
 
             AssertNoErrors();
-            List<string> rows = ImporterTests.Sql("SELECT r.language, r.translation, r.translatorcomment FROM rn_elements e JOIN rn_resources r ON e.resourceid = r.resourceid"
-                + " WHERE e.elementname LIKE 'Bean-%' ORDER BY e.elementname, r.language");
-            Assert.Equal(new[] { "de-DE|Bohne|Checked by the translator", "en-US|Bean|NULL", "fr-FR|Grain|NULL", "en-US|Beans|NULL", "fr-FR|Grains|NULL" }, rows.Select(r => r.Trim()));
+            string beans = "SELECT r.language, r.translation, r.translatorcomment FROM rn_elements e JOIN rn_resources r ON e.resourceid = r.resourceid"
+                + " WHERE e.elementname LIKE 'Bean-%' ORDER BY e.elementname, r.language";
+            Assert.Equal(new[] { "de-DE|Bohne|Checked by the translator", "en-US|Bean|NULL", "fr-FR|Grain|NULL", "en-US|Beans|NULL", "fr-FR|Grains|NULL" }, ImporterTests.Sql(beans).Select(r => r.Trim()));
+
+            // Importing again keeps the plural element on its resource and updates its texts.
+            files["beans/de-DE.po"] = files["beans/de-DE.po"].Replace("msgstr[1] \"\"", "msgstr[1] \"Bohnen\"");
+            PoResourceImporter.Import(log.Add, files, sample, false);
+
+            AssertNoErrors();
+            Assert.Equal(new[] { "de-DE|Bohne|Checked by the translator", "en-US|Bean|NULL", "fr-FR|Grain|NULL", "de-DE|Bohnen|Checked by the translator", "en-US|Beans|NULL", "fr-FR|Grains|NULL" },
+                ImporterTests.Sql(beans).Select(r => r.Trim()));
         }
 
         [Theory]

@@ -25,11 +25,11 @@ namespace RenreNor.DAL.Import {
         /// </summary>
         public static void Import(StatusMessage.StatusChangedEventHandler log, Dictionary<string, string> files, RBApplication application, bool appendLanguages){
             
-            // Bundle identifier, then MD5 of the untranslated string, then language code, then
-            // translated text.
+            // Bundle identifier, then MD5 of the context and untranslated string, then language
+            // code, then translated text.
             Dictionary<string, Dictionary<string, Dictionary<string, string>>> parsed = new Dictionary<string, Dictionary<string, Dictionary<string, string>>>();
-            // Bundle identifier, then MD5 of the untranslated string, then the metadata from the
-            // first entry seen with that hash.
+            // Bundle identifier, then MD5 of the context and untranslated string, then the metadata
+            // from the first entry seen with that hash.
             Dictionary<string, Dictionary<string, POMetaData>> meta = new Dictionary<string, Dictionary<string, POMetaData>>();
             
             log.Invoke(new StatusMessage(I18nUtils.GetString("UIStrings", "ParsingBundles"), StatusMessage.StatusMessageType.Info));
@@ -241,8 +241,8 @@ namespace RenreNor.DAL.Import {
                             m.TranslatorsComments.Add(langCode, translatorCommentBuilder.ToString());
                         }
                         
-                        // group entries by the hash of the untranslated string
-                        string md5Hash = Utils.MD5(m.UntranslatedString);
+                        // group entries by the hash of the context and the untranslated string
+                        string md5Hash = Utils.MD5(m.Context == null ? m.UntranslatedString : m.Context + "\u0004" + m.UntranslatedString);
                         
                         // Form 0 stands in as the singular translation. The plural dictionaries
                         // hold langCode as their only key at this point.
@@ -455,9 +455,9 @@ namespace RenreNor.DAL.Import {
                                         int iOne = first.LastIndexOf('/'), iDos = first.LastIndexOf(':');
                                     
                                         if(iOne >= 0){
-                                            // iDos must be after iOne or Substring gets a negative
-                                            // length, which throws and aborts the whole import.
-                                            if(iDos > 1){
+                                            // A ':' before the last '/' belongs to an earlier
+                                            // reference, so the file part then runs to the end.
+                                            if(iDos > iOne){
                                                 // Context is appended straight after the file part
                                                 // with no separator. Spaces are removed from the
                                                 // whole id.
@@ -576,15 +576,15 @@ namespace RenreNor.DAL.Import {
                                         cmdSelectElement.Parameters["@element"].Value = pluralID;
                                         cmdInsertElement.Parameters["@element"].Value = pluralID;
                                         dr = cmdSelectElement.ExecuteReader();
-                                        // The id read here is always overwritten by the MAX+1
-                                        // lookup below, so every plural form gets a new resource
-                                        // id.
-                                        if(dr.HasRows){
+                                        // An existing plural element keeps its resource id; a new
+                                        // one gets MAX+1.
+                                        bool pluralExists = dr.HasRows;
+                                        if(pluralExists){
                                             dr.Read();
                                             int.TryParse(dr[0].ToString(), out totalCount);
                                         }
                                         dr.Close();
-                                        using(DbDataReader dr2 = cmdMaxResourceId.ExecuteReader(CommandBehavior.SingleRow)){
+                                        if(!pluralExists) using(DbDataReader dr2 = cmdMaxResourceId.ExecuteReader(CommandBehavior.SingleRow)){
                                             if(dr2.HasRows){
                                                 dr2.Read();
                                                 int.TryParse(dr2[0].ToString(), out totalCount);
@@ -595,10 +595,7 @@ namespace RenreNor.DAL.Import {
                                         cmdUpsertResource.Parameters["@tId"].Value = totalCount;
                                         cmdInsertElement.Parameters["@tId"].Value = totalCount;
                                         try {
-                                            // The insert fails if the plural element already
-                                            // exists. That is logged and the resources are still
-                                            // written under the new id.
-                                            cmdInsertElement.ExecuteNonQuery();
+                                            if(!pluralExists) cmdInsertElement.ExecuteNonQuery();
                                         } catch(Exception exc) {
                                             log.Invoke(new StatusMessage(exc.Message, StatusMessage.StatusMessageType.Error));
                                         }
