@@ -921,6 +921,18 @@ namespace RenreNor.DAL {
                                             FROM {2}resources WHERE language = @defaultLang ORDER BY resourceid ASC",
                                         numCharacters, smallerLength, db.TablePrefix);
                                 break;
+
+                            case DatabaseType.SQLite:
+                                sql = string.Format(@"SELECT DISTINCT resourceid, 
+                                            CASE
+                                             WHEN LENGTH(translation) < @numCharacters THEN resourceid || ' - ' || translation
+                                             ELSE resourceid || ' - ' || SUBSTR(translation,1,@smallerLength) || '...'
+                                            END
+                                            AS display FROM {0}resources WHERE language = @defaultLang ORDER BY resourceid ASC",
+                                        db.TablePrefix);
+                                command.AddParameterWithValue("@numCharacters", numCharacters);
+                                command.AddParameterWithValue("@smallerLength", smallerLength);
+                                break;
                         }
                     } else {
                         switch(db.InstanceType) {
@@ -1283,6 +1295,15 @@ namespace RenreNor.DAL {
                                 WHERE rowNo BETWEEN ({1}-1) * {2}+1 AND {1} * {2}",
                                     db.TablePrefix, pageNum, limit);
                             break;
+
+                        case DatabaseType.SQLite:
+                            command.CommandText = String.Format("SELECT r.resourceid, translation, comment FROM {0}resources AS r LEFT JOIN {0}resourcecomments AS c ON r.resourceid = c.resourceid "
+                                                                +
+                                                                " WHERE language = @language AND translation LIKE @translation ORDER BY translation LIMIT @limit OFFSET @offset",
+                                    db.TablePrefix);
+                            command.AddParameterWithValue("@limit", limit);
+                            command.AddParameterWithValue("@offset", offset);
+                            break;
                     }
 
                     command.AddParameterWithValue("@language", languageCode);
@@ -1396,7 +1417,7 @@ namespace RenreNor.DAL {
                             // Each language in the resource is handled on its own. An empty
                             // translation deletes that language's row instead of storing an empty
                             // string. A failed delete or upsert is added to errorLog and the loop
-                            // moves on to the next language.
+                            // moves on to the next language; errorLog is thrown before the commit.
                             foreach(KeyValuePair<string, RBTranslation> translation in resource.Translations) {
                                 // handle deleting translations, if value of cells of translation field are empty
                                 if(String.IsNullOrEmpty(translation.Value.Translation)) {
@@ -1456,6 +1477,7 @@ namespace RenreNor.DAL {
                         }
                     }
 
+                    if(errorLog.Count > 0) throw new MultipleException(errorLog);
                     trans.Commit();
                 }
             } catch {
@@ -1630,8 +1652,8 @@ namespace RenreNor.DAL {
                                     selectCommand.ExecuteNonQuery();
                                 } catch(Exception ex) {
                                     errors.AppendFormat("Failed to re-assign elements from translation #{0} to #{1}: {2}\n",
-                                            resourceIds[0],
-                                            resourceIds[i], ex.Message);
+                                            resourceIds[i],
+                                            preferredResource, ex.Message);
                                 }
                             }
 

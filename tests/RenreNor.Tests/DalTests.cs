@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -161,6 +162,13 @@ namespace RenreNor.Tests
             Assert.All(rows, r => Assert.Equal("Hallo, Welt", r["de-DE"].ToString()));
             Assert.Equal("shown first", rows[0]["elementcomment"].ToString());
             Assert.Equal("a greeting", rows[0]["resourcecomment"].ToString());
+
+            // MySQL refuses a language code longer than its column: the save fails and stores nothing.
+            if (type == DatabaseType.MySQL)
+            {
+                Assert.Throws<MultipleException>(() => RenreNorDAL.SaveResource(Resource(id, "en-US", "Hi", "ca-ES-valencia", "Hola")));
+                Assert.Equal("Hello world", RenreNorDAL.GetResource(id).Translations["en-US"].Translation);
+            }
         }
 
         [Theory]
@@ -193,6 +201,9 @@ namespace RenreNor.Tests
             Assert.Equal(15003, Convert.ToInt32(Assert.Single(found.Rows.Cast<DataRow>())["resourceid"]));
             Assert.Equal(2, RenreNorDAL.FindResources("en-US", "Trans%", sample.ID).Rows.Count);
             Assert.Empty(RenreNorDAL.FindResources("en-US", "Close", "nothere").Rows);
+            Hashtable page = RenreNorDAL.FindResourcesPaged("en-US", "Trans", 1, 1);
+            Assert.Equal("Translate Me!", Assert.Single((List<ResourceSearchResult>)page["resources"]).Text);
+            Assert.Equal(3, page["found"]);
         }
 
         [Theory]
