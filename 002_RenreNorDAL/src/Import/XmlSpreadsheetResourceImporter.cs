@@ -122,8 +122,8 @@ namespace RenreNor.DAL.Import
 							// Row 0 is the header, so data starts at row 1.
 							for (var j = 1; j < numRows; j++)
 							{
-								// Any failure in a row is swallowed silently so the rest of the
-								// sheet still imports; failed rows are not reported.
+								// A failure in a row is logged and the rest of the sheet still
+								// imports.
 								try
 								{
 									// Extract this row of the table
@@ -193,8 +193,9 @@ namespace RenreNor.DAL.Import
 										insertUpdateCommentCommand.ExecuteNonQuery();
 									}
 								}
-								catch
+								catch (Exception ex)
 								{
+									log(new StatusMessage(ex.Message, StatusMessage.StatusMessageType.Error));
 								}
 							}
 						}
