@@ -1274,6 +1274,7 @@ namespace RenreNor.DAL {
                 using(Command command = db.CreateCommand()) {
                     switch(db.InstanceType) {
                         case DatabaseType.MySQL:
+                        case DatabaseType.SQLite:
                             command.CommandText = String.Format("SELECT r.resourceid, translation, comment FROM {0}resources AS r LEFT JOIN {0}resourcecomments AS c ON r.resourceid = c.resourceid "
                                                                 +
                                                                 " WHERE language = @language AND translation LIKE @translation ORDER BY translation LIMIT {1} OFFSET {2}",
@@ -1294,15 +1295,6 @@ namespace RenreNor.DAL {
                                 ) SELECT * FROM results
                                 WHERE rowNo BETWEEN ({1}-1) * {2}+1 AND {1} * {2}",
                                     db.TablePrefix, pageNum, limit);
-                            break;
-
-                        case DatabaseType.SQLite:
-                            command.CommandText = String.Format("SELECT r.resourceid, translation, comment FROM {0}resources AS r LEFT JOIN {0}resourcecomments AS c ON r.resourceid = c.resourceid "
-                                                                +
-                                                                " WHERE language = @language AND translation LIKE @translation ORDER BY translation LIMIT @limit OFFSET @offset",
-                                    db.TablePrefix);
-                            command.AddParameterWithValue("@limit", limit);
-                            command.AddParameterWithValue("@offset", offset);
                             break;
                     }
 
