@@ -67,7 +67,7 @@ namespace RenreNor.Core
       return dataSB.ToString();
     }
 
-    static Random seed = new Random();
+    static Random random = new Random();
 
     /// <summary>
     /// Initial character must be alphabetical
@@ -85,11 +85,11 @@ namespace RenreNor.Core
         string tableLetters = "ABCEDFGHIJKLMNOPQRSTUVWXYZ0123456789~_-";
         string tableLettersAlpha = "ABCEDFGHIJKLMNOPQRSTUVWXYZ";
 
-        id.Append(tableLetters[seed.Next(tableLettersAlpha.Length)]);
+        id.Append(tableLetters[random.Next(tableLettersAlpha.Length)]);
 
         for (int i = 1; i < length; i++)
         {
-          id.Append(tableLetters[seed.Next(tableLetters.Length)]);
+          id.Append(tableLetters[random.Next(tableLetters.Length)]);
         }
       }
       else
@@ -100,7 +100,7 @@ namespace RenreNor.Core
 
         for (int i = 0; i < length; i++)
         {
-          id.Append(table[seed.Next(table.Length)]);
+          id.Append(table[random.Next(table.Length)]);
         }
       }
 
@@ -109,9 +109,9 @@ namespace RenreNor.Core
 
     public static string MD5(string text)
     {
-      MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
+      MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
       byte[] bs = System.Text.Encoding.UTF8.GetBytes(text);
-      bs = x.ComputeHash(bs);
+      bs = md5.ComputeHash(bs);
       return BitConverter.ToString(bs).Replace("-", "").ToLower();
     }
 
@@ -353,7 +353,7 @@ namespace RenreNor.Core
 
         if (Constants.UnicodeEscapeRegex.IsMatch(c.ToString()))
         {
-          int cInt = (int)c;
+          int cInt = c;
           if (cInt < 0xD800 || 0xDFFF < cInt)
           {
             dataSB.Append("\\u" + Convert.ToString(cInt, 16).PadLeft(4, '0'));
