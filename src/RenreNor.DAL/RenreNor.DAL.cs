@@ -56,12 +56,12 @@ namespace RenreNor.DAL {
                     while(reader.Read()) {
                         // Empty and whitespace-only language values are skipped. Codes that
                         // Utils.GetCultureInfo cannot resolve are dropped.
-                        string val = (reader[0] ?? string.Empty).ToString().Trim();
-                        if(val.Length == 0)
+                        string languageCode = (reader[0] ?? string.Empty).ToString().Trim();
+                        if(languageCode.Length == 0)
                             continue;
-                        System.Globalization.CultureInfo temp = Utils.GetCultureInfo(val);
-                        if(temp != null) {
-                            languages.Add(new KeyValuePair<string, System.Globalization.CultureInfo>(temp.Name, temp));
+                        System.Globalization.CultureInfo culture = Utils.GetCultureInfo(languageCode);
+                        if(culture != null) {
+                            languages.Add(new KeyValuePair<string, System.Globalization.CultureInfo>(culture.Name, culture));
                         }
                     }
                     reader.Close();
@@ -212,14 +212,14 @@ namespace RenreNor.DAL {
                                 db.TablePrefix);
                         command.AddParameterWithValue("@appId", application.ID);
 
-                        DbDataReader temp = command.ExecuteReader();
+                        DbDataReader reader = command.ExecuteReader();
                         // The source row is read inside the transaction, and an unknown ID fails
                         // before anything is written.
-                        if(!temp.Read())
+                        if(!reader.Read())
                             throw new Exception("Application not found");
 
-                        newApplication = new RBApplication(temp);
-                        temp.Close();
+                        newApplication = new RBApplication(reader);
+                        reader.Close();
                         #endregion
 
                         newApplication.ID = Utils.GenID(true);
@@ -232,18 +232,18 @@ namespace RenreNor.DAL {
                         #region read existing bundles
                         command.CommandText = string.Format("SELECT id, name FROM {0}bundles WHERE application = @appId",
                                 db.TablePrefix);
-                        temp = command.ExecuteReader();
+                        reader = command.ExecuteReader();
 
                         // Populate bundle list
                         application.Bundles.Clear();
-                        while(temp.Read()) {
-                            string tempId = temp["id"].ToString();
-                            string tempName = temp["name"].ToString();
-                            application.Bundles.Add(tempId, tempName);
-                            newApplication.Bundles.Add(Utils.GenID(true), tempName);
+                        while(reader.Read()) {
+                            string bundleId = reader["id"].ToString();
+                            string bundleName = reader["name"].ToString();
+                            application.Bundles.Add(bundleId, bundleName);
+                            newApplication.Bundles.Add(Utils.GenID(true), bundleName);
                         }
 
-                        temp.Close();
+                        reader.Close();
                         #endregion
 
                         #region create new application
@@ -273,10 +273,10 @@ namespace RenreNor.DAL {
                             string bundleName = bundle.Value;
                             // New bundles are matched to old ones by name, so bundle names are
                             // assumed to be unique within the application.
-                            string tempId =
+                            string newBundleId =
                                     newApplication.Bundles.FirstOrDefault(b => b.Value == bundleName).Key;
 
-                            command.Parameters["@bundleId"].Value = tempId;
+                            command.Parameters["@bundleId"].Value = newBundleId;
                             command.Parameters["@name"].Value = bundleName;
 
                             try {
@@ -288,35 +288,35 @@ namespace RenreNor.DAL {
                         }
                         #endregion
 
-                        List<RBElement> tempEList = new List<RBElement>();
+                        List<RBElement> elements = new List<RBElement>();
 
                         #region copy old application
                         command.CommandText = string.Format("SELECT id, bundle, elementname, resourceid, comment FROM {0}elements WHERE applicationid = @appId",
                                 db.TablePrefix);
                         command.Parameters["@appId"].Value = application.ID;
 
-                        temp = command.ExecuteReader();
+                        reader = command.ExecuteReader();
 
-                        while(temp.Read()) {
+                        while(reader.Read()) {
                             // BundleName is looked up among the source bundles read above. An
                             // element whose bundle is not in this application throws
                             // KeyNotFoundException and the whole copy is rolled back.
-                            string bundleId = Convert.ToString(temp["bundle"]);
+                            string bundleId = Convert.ToString(reader["bundle"]);
                             RBElement e =
                                     new RBElement {
                                         Application = newApplication,
-                                        ID = Convert.ToInt32(temp["id"]),
+                                        ID = Convert.ToInt32(reader["id"]),
                                         BundleID = bundleId,
                                         BundleName = application.Bundles[bundleId],
-                                        Name = (temp["elementname"] ?? string.Empty).ToString(),
-                                        Resource = new RBResource {ID = Convert.ToInt32(temp["resourceid"])},
-                                        Comment = (temp["comment"] ?? string.Empty).ToString()
+                                        Name = (reader["elementname"] ?? string.Empty).ToString(),
+                                        Resource = new RBResource {ID = Convert.ToInt32(reader["resourceid"])},
+                                        Comment = (reader["comment"] ?? string.Empty).ToString()
                                     };
 
-                            tempEList.Add(e);
+                            elements.Add(e);
                         }
 
-                        temp.Close();
+                        reader.Close();
                         #endregion
 
                         #region add to new application
@@ -327,11 +327,11 @@ namespace RenreNor.DAL {
                         command.AddParameterWithValue("@rID", 0);
                         command.AddParameterWithValue("@comment", string.Empty);
 
-                        foreach(RBElement element in tempEList) {
-                            string tempBundleId =
+                        foreach(RBElement element in elements) {
+                            string newBundleId =
                                     newApplication.Bundles.FirstOrDefault(
                                             b => b.Value == element.BundleName).Key;
-                            command.Parameters["@bundleId"].Value = tempBundleId;
+                            command.Parameters["@bundleId"].Value = newBundleId;
                             command.Parameters["@elementname"].Value = element.Name;
                             command.Parameters["@rID"].Value = element.Resource.ID;
                             command.Parameters["@comment"].Value = element.Comment;
@@ -607,7 +607,7 @@ namespace RenreNor.DAL {
         public static IList<RBBundle> GetBundles(string applicationId) {
             Database db = null;
 
-            List<RBBundle> validBundles = new List<RBBundle>();
+            List<RBBundle> bundles = new List<RBBundle>();
 
             try {
                 db = new Database();
@@ -620,7 +620,7 @@ namespace RenreNor.DAL {
                     DbDataReader reader = command.ExecuteReader();
 
                     while(reader.Read()) {
-                        validBundles.Add(
+                        bundles.Add(
                                 new RBBundle(reader));
                     }
                 }
@@ -631,7 +631,7 @@ namespace RenreNor.DAL {
                 catch { }
             }
 
-            return validBundles;
+            return bundles;
         }
 
         public static int GetBundleElementCount(string[] bundleIds) {
@@ -758,7 +758,7 @@ namespace RenreNor.DAL {
 
                 using(Command command = db.CreateCommand()) {
                     StringBuilder resourceTableSqlBuilder = new StringBuilder();
-                    String sqlFmt, sqlColumns;
+                    String fromClause, sqlColumns;
 
                     int bundleIndex = 0;
                     foreach(string bundleId in bundleIds) {
@@ -778,7 +778,7 @@ namespace RenreNor.DAL {
                     // acquire a base resource table
                     switch(db.InstanceType) {
                         case DatabaseType.MySQL:
-                            sqlFmt = string.Format(@" FROM {0}elements AS e
+                            fromClause = string.Format(@" FROM {0}elements AS e
                             INNER JOIN {0}resources AS r ON r.resourceid = e.resourceid 
                             LEFT JOIN {0}bundles AS b ON b.id = e.bundle
                             LEFT JOIN {0}resourcecomments AS c ON r.resourceid = c.resourceid 
@@ -789,7 +789,7 @@ namespace RenreNor.DAL {
                             break;
 
                         case DatabaseType.SQLServer:
-                            sqlFmt = string.Format(@" FROM {0}elements AS e
+                            fromClause = string.Format(@" FROM {0}elements AS e
                             INNER JOIN {0}resources AS r ON r.resourceid = e.resourceid
                             LEFT JOIN {0}bundles AS b ON b.id = e.bundle
                             LEFT JOIN {0}resourcecomments AS c ON r.resourceid = c.resourceid
@@ -800,7 +800,7 @@ namespace RenreNor.DAL {
                             break;
 
                         case DatabaseType.SQLite:
-                            sqlFmt = string.Format(@" FROM {0}elements AS e
+                            fromClause = string.Format(@" FROM {0}elements AS e
                             INNER JOIN {0}resources AS r ON r.resourceid = e.resourceid
                             LEFT JOIN {0}bundles AS b ON b.id = e.bundle
                             LEFT JOIN {0}resourcecomments AS c ON r.resourceid = c.resourceid
@@ -809,7 +809,7 @@ namespace RenreNor.DAL {
                             ORDER BY bundle, elementname", db.TablePrefix, bundleIdsString);
                             break;
                         default:
-                            sqlFmt = "";
+                            fromClause = "";
                             break;
                     }
 
@@ -822,7 +822,7 @@ namespace RenreNor.DAL {
                     // languages FROM ....
                     resourceTableSqlBuilder.Insert(0,
                             "SELECT e.id, applicationid, bundle, elementname, e.resourceid, e.comment AS elementcomment, c.comment as resourcecomment, b.name AS bundlename,");
-                    resourceTableSqlBuilder.Append(sqlFmt);
+                    resourceTableSqlBuilder.Append(fromClause);
 
                     command.CommandText = resourceTableSqlBuilder.ToString();
                     command.AddParameterWithValue("@pID", applicationId);
@@ -1549,16 +1549,16 @@ namespace RenreNor.DAL {
                 StringBuilder errors = new StringBuilder();
 
                 using(DbTransaction transaction = db.BeginTransaction()) {
-                    using(Command selectCommand = db.CreateCommand()) {
-                        selectCommand.Transaction = transaction;
+                    using(Command command = db.CreateCommand()) {
+                        command.Transaction = transaction;
 
                         Dictionary<string, RBTranslation> translations =
                                 new Dictionary<string, RBTranslation>();
 
-                        selectCommand.CommandText = string.Format("SELECT * FROM {0}resources WHERE{1}",
+                        command.CommandText = string.Format("SELECT * FROM {0}resources WHERE{1}",
                                 db.TablePrefix, db.GenerateInClause("resourceid",
                                         resourceIds.ConvertAll(i => i.ToString()), false));
-                        DbDataReader reader = selectCommand.ExecuteReader();
+                        DbDataReader reader = command.ExecuteReader();
 
                         // Rows arrive in no guaranteed order. The first value seen for a language
                         // is kept unless a later row comes from preferredResource, which then
@@ -1586,41 +1586,41 @@ namespace RenreNor.DAL {
 
                         switch(db.InstanceType) {
                             case DatabaseType.MySQL:
-                                selectCommand.CommandText = string.Format(@"INSERT INTO {0}resources (resourceid, language, translation, translatorcomment) VALUES (@tID, @lang, @trans,@translatorcomment) ON DUPLICATE KEY UPDATE translation = @trans",
+                                command.CommandText = string.Format(@"INSERT INTO {0}resources (resourceid, language, translation, translatorcomment) VALUES (@tID, @lang, @trans,@translatorcomment) ON DUPLICATE KEY UPDATE translation = @trans",
                                         db.TablePrefix);
                                 break;
 
                             case DatabaseType.SQLServer:
-                                selectCommand.CommandText = String.Format(@"UPDATE {0}resources SET translation = @trans, translatorcomment = @translatorcomment WHERE resourceid = @tID AND language = @lang; IF @@ROWCOUNT = 0 INSERT INTO {0}resources (resourceid, language, translation, translatorcomment) VALUES (@tID, @lang, @trans, @translatorcomment)",
+                                command.CommandText = String.Format(@"UPDATE {0}resources SET translation = @trans, translatorcomment = @translatorcomment WHERE resourceid = @tID AND language = @lang; IF @@ROWCOUNT = 0 INSERT INTO {0}resources (resourceid, language, translation, translatorcomment) VALUES (@tID, @lang, @trans, @translatorcomment)",
                                         db.TablePrefix);
 
                                 break;
 
                             case DatabaseType.SQLite:
-                                selectCommand.CommandText = String.Format(@"INSERT OR REPLACE INTO {0}resources (resourceid, language, translation, translatorcomment) VALUES (@tID, @lang, @trans,@translatorcomment)",
+                                command.CommandText = String.Format(@"INSERT OR REPLACE INTO {0}resources (resourceid, language, translation, translatorcomment) VALUES (@tID, @lang, @trans,@translatorcomment)",
                                         db.TablePrefix);
                                 break;
                         }
 
-                        selectCommand.AddParameterWithValue("@tID", preferredResource);
-                        selectCommand.AddParameterWithValue("@lang", string.Empty);
-                        selectCommand.AddParameterWithValue("@trans", string.Empty);
-                        selectCommand.AddParameterWithValue("@translatorcomment", string.Empty);
+                        command.AddParameterWithValue("@tID", preferredResource);
+                        command.AddParameterWithValue("@lang", string.Empty);
+                        command.AddParameterWithValue("@trans", string.Empty);
+                        command.AddParameterWithValue("@translatorcomment", string.Empty);
                         foreach(KeyValuePair<string, RBTranslation> translation in translations) {
-                            selectCommand.Parameters["@lang"].Value = translation.Value.LanguageCode;
-                            selectCommand.Parameters["@trans"].Value = translation.Value.Translation;
+                            command.Parameters["@lang"].Value = translation.Value.LanguageCode;
+                            command.Parameters["@trans"].Value = translation.Value.Translation;
                             // A null comment becomes DBNull so the parameter still has a value.
                             // The MySQL branch only updates translation on a duplicate key, which
                             // leaves the existing comment as it is.
                             if(translation.Value.Comment == null)
-                                selectCommand.Parameters["@translatorcomment"].Value =
+                                command.Parameters["@translatorcomment"].Value =
                                         DBNull.Value;
                             else
-                                selectCommand.Parameters["@translatorcomment"].Value =
+                                command.Parameters["@translatorcomment"].Value =
                                         translation.Value.Comment;
 
                             try {
-                                selectCommand.ExecuteNonQuery();
+                                command.ExecuteNonQuery();
                             } catch(Exception ex) {
                                 errors.AppendFormat("Failed to merge translation for {0} - '{1}': {2}\n",
                                         translation.Key,
@@ -1632,16 +1632,16 @@ namespace RenreNor.DAL {
                             errors.Append("Errors encountered, skipping re-assigning elements\n");
                         } else {
                             // reassign elements
-                            selectCommand.CommandText = "UPDATE " + db.TablePrefix
+                            command.CommandText = "UPDATE " + db.TablePrefix
                                                         +
                                                         "elements SET resourceid = @tID WHERE resourceid = @oldTId";
-                            selectCommand.Parameters["@tID"].Value = preferredResource;
-                            selectCommand.AddParameterWithValue("@oldTId", string.Empty);
+                            command.Parameters["@tID"].Value = preferredResource;
+                            command.AddParameterWithValue("@oldTId", string.Empty);
                             // Elements that point at every ID are repointed to preferredResource.
                             for(int i = 0; i < resourceIds.Count; i++) {
-                                selectCommand.Parameters["@oldTId"].Value = resourceIds[i];
+                                command.Parameters["@oldTId"].Value = resourceIds[i];
                                 try {
-                                    selectCommand.ExecuteNonQuery();
+                                    command.ExecuteNonQuery();
                                 } catch(Exception ex) {
                                     errors.AppendFormat("Failed to re-assign elements from translation #{0} to #{1}: {2}\n",
                                             resourceIds[i],
@@ -1703,7 +1703,7 @@ namespace RenreNor.DAL {
 
         public static void CreateVariant(string sourceLanguage, string destinationLanguage,
                 bool overwriteExisting,
-                System.ComponentModel.BackgroundWorker context,
+                System.ComponentModel.BackgroundWorker worker,
                 StatusMessage.StatusChangedEventHandler logHandler) {
 
             string sourceLanguageName;
@@ -1757,7 +1757,7 @@ namespace RenreNor.DAL {
                         command.AddParameterWithValue("@trans", string.Empty);
                         command.AddParameterWithValue("@comment", string.Empty);
 
-                        int elementsAffected = 0;
+                        int translationsCopied = 0;
 
                         // In overwrite mode the destination row is upserted, and @comment stays an
                         // empty string for every copied row.
@@ -1789,7 +1789,7 @@ namespace RenreNor.DAL {
                                             new StatusMessage(
                                                     "Overwriting translation for resource #" + kvp.Key + "...",
                                                     StatusMessage.StatusMessageType.Info));
-                                    ++elementsAffected;
+                                    ++translationsCopied;
                                 } catch(Exception ex) {
                                     logHandler(
                                             new StatusMessage(
@@ -1801,7 +1801,7 @@ namespace RenreNor.DAL {
                                 // Cancellation is checked after every row here but only once after
                                 // the loop below. The thrown exception skips Commit, so nothing
                                 // copied in this run is kept.
-                                if(context != null && context.CancellationPending)
+                                if(worker != null && worker.CancellationPending)
                                     throw new Exception("Aborted");
                             }
                         } else {
@@ -1820,7 +1820,7 @@ namespace RenreNor.DAL {
                                     logHandler(
                                             new StatusMessage("Copied translation for resource #" + kvp.Key + "...",
                                                     StatusMessage.StatusMessageType.Info));
-                                    ++elementsAffected;
+                                    ++translationsCopied;
                                 } catch {
                                     logHandler(
                                             new StatusMessage("Translation for resource #" + kvp.Key +
@@ -1829,14 +1829,14 @@ namespace RenreNor.DAL {
                                 }
                             }
 
-                            if(context != null && context.CancellationPending)
+                            if(worker != null && worker.CancellationPending)
                                 throw new Exception("Aborted");
                         }
 
                         logHandler(
                                 new StatusMessage(
                                         string.Format("Copied {0} translations from {1} to {2}",
-                                                elementsAffected,
+                                                translationsCopied,
                                                 sourceLanguageName, destLanguageName),
                                         StatusMessage.StatusMessageType.Complete));
                     }
@@ -1920,7 +1920,7 @@ namespace RenreNor.DAL {
 
             Database db = null;
             List<string> errorLog = new List<string>();
-            List<ApplicationSummary> completionMap = new List<ApplicationSummary>();
+            List<ApplicationSummary> summaries = new List<ApplicationSummary>();
 
             {
                 try {
@@ -1978,20 +1978,20 @@ namespace RenreNor.DAL {
                         command.AddParameterWithValue("@app", string.Empty);
                         command.AddParameterWithValue("@abbrev", string.Empty);
 
-                        foreach(string application in applicationIds) {
+                        foreach(string applicationId in applicationIds) {
 
                             command.CommandText = getApplicationsSql;
-                            command.Parameters["@app"].Value = application;
+                            command.Parameters["@app"].Value = applicationId;
                             try {
                                 DbDataReader reader = command.ExecuteReader();
                                 reader.Read();
                                 string appTitle;
 
                                 // Get list of languages in app
-                                List<string> temp_bundlesInApp;
+                                List<string> languagesInApp;
                                 if(combined) {
                                     appTitle = "Combined";
-                                    temp_bundlesInApp =
+                                    languagesInApp =
                                             new List<string>(
                                                     reader["languages"].ToString()
                                                             .Split(
@@ -2002,15 +2002,15 @@ namespace RenreNor.DAL {
                                     // without duplicates. The first reader row was already taken
                                     // above.
                                     while(reader.Read()) {
-                                        string[] test =
+                                        string[] appLanguages =
                                                 reader["languages"].ToString().Split(new string[] {","},
                                                         StringSplitOptions.RemoveEmptyEntries);
-                                        temp_bundlesInApp.AddRange(test.Where(lang => !temp_bundlesInApp.Contains(lang)));
+                                        languagesInApp.AddRange(appLanguages.Where(lang => !languagesInApp.Contains(lang)));
                                     }
                                 } else {
                                     appTitle = reader["displayname"].ToString();
                                     defaultLang = reader["defaultlanguage"].ToString();
-                                    temp_bundlesInApp =
+                                    languagesInApp =
                                             new List<string>(
                                                     reader["languages"].ToString().Split(
                                                             new string[] {","},
@@ -2028,8 +2028,8 @@ namespace RenreNor.DAL {
                                     while(reader.Read()) {
                                         String lang =
                                                 (reader[0] ?? string.Empty).ToString();
-                                        if(lang.Length > 0 && !temp_bundlesInApp.Contains(lang)) {
-                                            temp_bundlesInApp.Add(lang);
+                                        if(lang.Length > 0 && !languagesInApp.Contains(lang)) {
+                                            languagesInApp.Add(lang);
                                         }
                                     }
                                     reader.Close();
@@ -2071,7 +2071,7 @@ namespace RenreNor.DAL {
                                 }
 
                                 // parse completion data
-                                foreach(string lang in temp_bundlesInApp) {
+                                foreach(string lang in languagesInApp) {
                                     command.Parameters["@abbrev"].Value = lang;
                                     int available = 0;
                                     string iso3166 = null;
@@ -2098,7 +2098,7 @@ namespace RenreNor.DAL {
                                             return a.Culture.EnglishName.CompareTo(b.Culture.EnglishName);
                                         });
 
-                                completionMap.Add(summary);
+                                summaries.Add(summary);
 
                                 // A combined summary is built once from all applications, so the
                                 // loop stops after the first pass.
@@ -2126,7 +2126,7 @@ namespace RenreNor.DAL {
                 throw new MultipleException(errorLog);
             }
 
-            return completionMap;
+            return summaries;
         }
 
         public static Dictionary<string, List<string>> GetResourceUsage(int resourceId) {
@@ -2413,9 +2413,9 @@ namespace RenreNor.DAL {
         public static void SaveElement(RBElement element, int desiredResourceID, string bundleID) {
             // The resource is saved first, in its own transaction. If saving the element fails
             // afterwards, the resource stays saved.
-            RBResource temp = element.Resource;
-            temp.ID = desiredResourceID;
-            int resourceID = SaveResource(temp);
+            RBResource resource = element.Resource;
+            resource.ID = desiredResourceID;
+            int resourceID = SaveResource(resource);
             element.Resource.ID = resourceID;
 
             Database db = null;
