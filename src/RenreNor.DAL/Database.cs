@@ -149,8 +149,8 @@ namespace RenreNor.DAL
             if (type == DatabaseType.SQLite)
             {
                 // SQLite needs an existing file here. Creating it is left to InitializeDatabase.
-                string tmp = DalConfigurationManager.DBPath.ToString();
-                if (tmp.Length == 0 || !File.Exists(tmp))
+                string dbPath = DalConfigurationManager.DBPath;
+                if (dbPath.Length == 0 || !File.Exists(dbPath))
                     throw new FileNotFoundException("Error #460: SQLite database not specified or not found");
             }
             else

@@ -34,7 +34,7 @@ namespace RenreNor.DAL.Import {
             
             log.Invoke(new StatusMessage(I18nUtils.GetString("UIStrings", "ParsingBundles"), StatusMessage.StatusMessageType.Info));
             string identifier;
-            int ch;
+            int separatorIndex;
                             
             Regex reMsgId = new Regex("msgid \"(.*)\"");
             Regex reMsgStr = new Regex("msgstr \"(.*)\"");
@@ -54,14 +54,14 @@ namespace RenreNor.DAL.Import {
                 string file_name = Path.GetFileNameWithoutExtension(kvp.Key);
                 // A position of 0 (a leading separator) is treated the same as no directory,
                 // because the segment before it would be empty. Zip entry names use '/'.
-                ch = kvp.Key.IndexOfAny(new char[]{'\\', '/'});
-                if(ch <= 0){
+                separatorIndex = kvp.Key.IndexOfAny(new char[]{'\\', '/'});
+                if(separatorIndex <= 0){
                     // no directories
                     identifier = DateTime.Now.ToString("HH:mm") + "-" + new Random().Next(100);
                 } else {
                     // For "web\de.po" the bundle identifier is "web" and the language code is
                     // "de".
-                    identifier = kvp.Key.Substring(0, ch);
+                    identifier = kvp.Key.Substring(0, separatorIndex);
                 }
                 
                 // The language code is the bare file name, so "de.po" yields "de" and
@@ -105,62 +105,62 @@ namespace RenreNor.DAL.Import {
                         
                         for(int i = 0; i < chunk_lines.Length; i++){
                             
-                            string uLine = chunk_lines[i].Trim();
+                            string line = chunk_lines[i].Trim();
                             // Lines of four characters or fewer are skipped, so a comment such as
                             // "#, c" is ignored.
-                            if(uLine.Length <= 4) continue;
+                            if(line.Length <= 4) continue;
 
                             // Only "# " with a space counts as a translator comment. "#|"
                             // previous-value lines and "#~" obsolete lines fall through and match
                             // none of the keywords below.
-                            switch(uLine.Substring(0,2)){
+                            switch(line.Substring(0,2)){
                                 
                                 case "# ":
                                     // Consecutive translator comment lines are joined, one per
                                     // line.
                                     if(translatorCommentBuilder == null) translatorCommentBuilder = new StringBuilder();
-                                    translatorCommentBuilder.AppendLine(uLine.Substring(2).Trim());
+                                    translatorCommentBuilder.AppendLine(line.Substring(2).Trim());
                                     continue;
                                     
                                 case "#.":
-                                    m.ExtractedComments.Add(uLine.Substring(2).Trim());
+                                    m.ExtractedComments.Add(line.Substring(2).Trim());
                                     continue;
                                 
                                 case "#:":
-                                    m.References.Add(uLine.Substring(2).Trim());
+                                    m.References.Add(line.Substring(2).Trim());
                                     continue;
                                 
                                 case "#,":
-                                    m.Flags.Add(uLine.Substring(2).Trim());
+                                    m.Flags.Add(line.Substring(2).Trim());
                                     continue;
                                 
                             }
                             
                             // Lines up to seven characters can hold no keyword with a quoted
                             // value, so they are dropped here.
-                            if(uLine.Length <= 7) continue;
+                            if(line.Length <= 7) continue;
                             
                             // msgid
-                            if(uLine.StartsWith("msgid") && uLine.Length >= 8){
-                                Match testMatch = reMsgId.Match(uLine);
+                            if(line.StartsWith("msgid") && line.Length >= 8){
+                                Match msgIdMatch = reMsgId.Match(line);
                                 // An empty msgid "" means the text continues on the following
                                 // quoted lines. Those lines are concatenated with their outer
                                 // quotes removed, and escape sequences are kept as written.
-                                if(testMatch.Success && testMatch.Groups[1].Value.Length == 0){
+                                if(msgIdMatch.Success && msgIdMatch.Groups[1].Value.Length == 0){
                                     // multiline string
                                     StringBuilder msgIdStrBuilder = new StringBuilder();
                                     int j = i+1;
                                     for(; j < chunk_lines.Length; j++){
-                                        string nLine = chunk_lines[j].Trim();
+                                        string nextLine = chunk_lines[j].Trim();
                                         // The continuation ends at the first line that does not
                                         // start with a quote.
-                                        if(nLine.Length < 2 || nLine[0] != '"'){
+                                        if(nextLine.Length < 2 || nextLine[0] != '"'){
                                             break;
                                         }
-                                        // uLine is longer than seven characters at this point, so
+                                        // line is longer than seven characters at this point, so
                                         // this test is always true.
-                                        if(uLine.Length > 3){
-                                            msgIdStrBuilder.Append(nLine.Substring(1, nLine.Length - 2));
+                                        if(line.Length > 3){
+                                            msgIdStrBuilder.Append(nextLine.Substring(1, nextLine.Length - 2));
                                         }
                                     }
                                     
@@ -173,35 +173,35 @@ namespace RenreNor.DAL.Import {
                                         i = j-1;
                                     }
                                     
-                                } else if (uLine.Length >= 9) {
+                                } else if (line.Length >= 9) {
                                     // msg id plural??
-                                    Match mPlural = reMsgIdPlural.Match(uLine);
+                                    Match mPlural = reMsgIdPlural.Match(line);
                                     if(mPlural.Success){
                                         m.UntranslatedPlural = mPlural.Groups[1].Value;
                                     } else {
                                         // simple msg id
-                                        m.UntranslatedString = testMatch.Groups[1].Value;
+                                        m.UntranslatedString = msgIdMatch.Groups[1].Value;
                                     }
                                     continue;
                                 }
                                 
                             // msgstr
-                            } else if(uLine.StartsWith("msgstr") && uLine.Length >= 9){
+                            } else if(line.StartsWith("msgstr") && line.Length >= 9){
                                 
-                                Match testMatch = reMsgStr.Match(uLine);
+                                Match msgStrMatch = reMsgStr.Match(line);
                                 // Same continuation handling as for msgid, but for the
                                 // translation.
-                                if(testMatch.Success && testMatch.Groups[1].Length == 0){
+                                if(msgStrMatch.Success && msgStrMatch.Groups[1].Length == 0){
                                     // multiline string
                                     StringBuilder msgStrBuilder = new StringBuilder();
                                     int j = i+1;
                                     for(; j < chunk_lines.Length; j++){
-                                        string nLine = chunk_lines[j].Trim();
-                                        if(nLine.Length < 2 || nLine[0] != '"'){
+                                        string nextLine = chunk_lines[j].Trim();
+                                        if(nextLine.Length < 2 || nextLine[0] != '"'){
                                             break;
                                         }
-                                        if(uLine.Length > 3){
-                                            msgStrBuilder.Append(nLine.Substring(1, nLine.Length - 2));
+                                        if(line.Length > 3){
+                                            msgStrBuilder.Append(nextLine.Substring(1, nextLine.Length - 2));
                                         }
                                     }
                                     
@@ -210,9 +210,9 @@ namespace RenreNor.DAL.Import {
                                         i = j-1;
                                     }
                                     
-                                } else if (uLine.Length >= 10) {
+                                } else if (line.Length >= 10) {
                                     // plural msgstr
-                                    Match pMatch = reMsgPluralStr.Match(uLine);
+                                    Match pMatch = reMsgPluralStr.Match(line);
                                     if(pMatch.Success){
                                         if(m.TranslatedPlurals == null) m.TranslatedPlurals = new Dictionary<int, Dictionary<string,string>>();
                                         // A repeated plural index inside one entry makes Add
@@ -220,13 +220,13 @@ namespace RenreNor.DAL.Import {
                                         m.TranslatedPlurals.Add(int.Parse(pMatch.Groups[1].Value), new Dictionary<string, string>(){{langCode, pMatch.Groups[2].Value}});
                                     } else {
                                         // simple msgstr
-                                        m.TranslatedString = testMatch.Groups[1].Value;
+                                        m.TranslatedString = msgStrMatch.Groups[1].Value;
                                     }
                                     continue;
                                 }
                                 
-                            } else if(uLine.StartsWith("msgctxt") && uLine.Length >= 10) {
-                                Match contextMatch = reContext.Match(uLine);
+                            } else if(line.StartsWith("msgctxt") && line.Length >= 10) {
+                                Match contextMatch = reContext.Match(line);
                                 // On a failed match the group value is "", so Context can be set
                                 // to an empty string.
                                 m.Context = contextMatch.Groups[1].Value;
@@ -247,7 +247,7 @@ namespace RenreNor.DAL.Import {
                         // Form 0 stands in as the singular translation. The plural dictionaries
                         // hold langCode as their only key at this point.
                         if(m.TranslatedPlurals != null){
-                            m.TranslatedString = m.TranslatedPlurals[0][langCode].ToString();
+                            m.TranslatedString = m.TranslatedPlurals[0][langCode];
                         }
                         // Only the first entry seen for a hash keeps its metadata. Later entries
                         // can add only plurals and translator comments.
@@ -270,13 +270,13 @@ namespace RenreNor.DAL.Import {
                             }
                             
                             if(m.TranslatorsComments.Count > 0){
-                                foreach(KeyValuePair<string, string> kvp2 in m.TranslatorsComments){
-                                    if(!meta[identifier][md5Hash].TranslatorsComments.ContainsKey(kvp2.Key)){
-                                        meta[identifier][md5Hash].TranslatorsComments.Add(kvp2.Key, kvp2.Value);
+                                foreach(KeyValuePair<string, string> translatorComment in m.TranslatorsComments){
+                                    if(!meta[identifier][md5Hash].TranslatorsComments.ContainsKey(translatorComment.Key)){
+                                        meta[identifier][md5Hash].TranslatorsComments.Add(translatorComment.Key, translatorComment.Value);
                                     } else {
                                         // A later comment for the same language replaces the
                                         // earlier one.
-                                        meta[identifier][md5Hash].TranslatorsComments[kvp2.Key] = kvp2.Value;
+                                        meta[identifier][md5Hash].TranslatorsComments[translatorComment.Key] = translatorComment.Value;
                                     }
                                 }
                             }
@@ -288,8 +288,8 @@ namespace RenreNor.DAL.Import {
                             parsed[identifier][md5Hash].Add(langCode, m.TranslatedString);
                         }
                             
-                    } catch (Exception no){
-                        log.Invoke(new StatusMessage(string.Format(I18nUtils.GetString("Errors", "ErrorParsingDesc"), chunk, no.Message), StatusMessage.StatusMessageType.Error));                        
+                    } catch (Exception ex){
+                        log.Invoke(new StatusMessage(string.Format(I18nUtils.GetString("Errors", "ErrorParsingDesc"), chunk, ex.Message), StatusMessage.StatusMessageType.Error));                        
                     }
                     
                 }
@@ -313,7 +313,7 @@ namespace RenreNor.DAL.Import {
                     int updated = 0;
                 
                     using(Command cmdIdToName = db.CreateCommand(transaction))
-                    using(Command cmdInsertId = db.CreateCommand(transaction))
+                    using(Command cmdInsertBundle = db.CreateCommand(transaction))
                     using(Command cmdSelectElement = db.CreateCommand(transaction))
                     using(Command cmdInsertElement = db.CreateCommand(transaction))
                     using(Command cmdUpdateElement = db.CreateCommand(transaction))
@@ -333,11 +333,11 @@ namespace RenreNor.DAL.Import {
                             bundles.Add(rdr[0], rdr[1]);
                         }rdr.Close();
                         
-                        cmdInsertId.CommandText = "INSERT INTO " + db.TablePrefix + "bundles (id, name, application) VALUES (@id, @name, @application)";
+                        cmdInsertBundle.CommandText = "INSERT INTO " + db.TablePrefix + "bundles (id, name, application) VALUES (@id, @name, @application)";
                         // Placeholder values; each one is set per row before the command runs.
-                        cmdInsertId.AddParameterWithValue("@id", "");
-                        cmdInsertId.AddParameterWithValue("@name", "");
-                        cmdInsertId.AddParameterWithValue("@application", application.ID);
+                        cmdInsertBundle.AddParameterWithValue("@id", "");
+                        cmdInsertBundle.AddParameterWithValue("@name", "");
+                        cmdInsertBundle.AddParameterWithValue("@application", application.ID);
                         
                         cmdSelectElement.CommandText = "SELECT resourceid FROM " + db.TablePrefix + "elements WHERE applicationid = @appId AND bundle = @bundle AND elementname = @element";
                         cmdSelectElement.AddParameterWithValue("@appId", application.ID);
@@ -394,7 +394,7 @@ namespace RenreNor.DAL.Import {
                         
                         // Holds the resource id of the element being written. It is reused and
                         // overwritten for every element and plural.
-                        int totalCount = 0;
+                        int resourceId = 0;
                         foreach(KeyValuePair<string, Dictionary<string, Dictionary<string, string>>> kvp in parsed){
                             
                             log.Invoke(new StatusMessage(string.Format(I18nUtils.GetString("UIStrings", "ImportingBundleName"), kvp.Key), StatusMessage.StatusMessageType.Info));
@@ -411,9 +411,9 @@ namespace RenreNor.DAL.Import {
                             } else {
                                 // create bundle
                                 bundleId = Utils.GenID(true);
-                                cmdInsertId.Parameters["@id"].Value = bundleId;
-                                cmdInsertId.Parameters["@name"].Value = kvp.Key;
-                                cmdInsertId.ExecuteNonQuery();
+                                cmdInsertBundle.Parameters["@id"].Value = bundleId;
+                                cmdInsertBundle.Parameters["@name"].Value = kvp.Key;
+                                cmdInsertBundle.ExecuteNonQuery();
                                 
                                 bundles.Add(identifier, bundleId);
                             }
@@ -452,21 +452,21 @@ namespace RenreNor.DAL.Import {
                                         // For a reference like "src/app/main.c:42" the last '/'
                                         // and the last ':' cut out "main.c", giving for example
                                         // "main.c-Hello-3f2a".
-                                        int iOne = first.LastIndexOf('/'), iDos = first.LastIndexOf(':');
+                                        int lastSlash = first.LastIndexOf('/'), lastColon = first.LastIndexOf(':');
                                     
-                                        if(iOne >= 0){
+                                        if(lastSlash >= 0){
                                             // A ':' before the last '/' belongs to an earlier
                                             // reference, so the file part then runs to the end.
-                                            if(iDos > iOne){
+                                            if(lastColon > lastSlash){
                                                 // Context is appended straight after the file part
                                                 // with no separator. Spaces are removed from the
                                                 // whole id.
-                                                id = (first.Substring(iOne + 1, iDos - iOne - 1) + m.Context + "-" + idSnippet + "-" + md5Translation.Key.Substring(0, 4)).Replace(" ", "");
+                                                id = (first.Substring(lastSlash + 1, lastColon - lastSlash - 1) + m.Context + "-" + idSnippet + "-" + md5Translation.Key.Substring(0, 4)).Replace(" ", "");
                                             } else {
-                                                id = (first.Substring(iOne + 1) + m.Context + "-" + idSnippet + "-" + md5Translation.Key.Substring(0, 4)).Replace(" ", "");
+                                                id = (first.Substring(lastSlash + 1) + m.Context + "-" + idSnippet + "-" + md5Translation.Key.Substring(0, 4)).Replace(" ", "");
                                             }
-                                        } else if(iDos > 1){
-                                            id = (first.Substring(0, iDos) + m.Context + "-" + idSnippet + "-" + md5Translation.Key.Substring(0, 4)).Replace(" ", "");
+                                        } else if(lastColon > 1){
+                                            id = (first.Substring(0, lastColon) + m.Context + "-" + idSnippet + "-" + md5Translation.Key.Substring(0, 4)).Replace(" ", "");
                                         } else {
                                             id = (first + m.Context + "-" + idSnippet + "-" + md5Translation.Key.Substring(0, 4)).Replace(" ", "");
                                         }
@@ -485,8 +485,8 @@ namespace RenreNor.DAL.Import {
                                 // comment field is refreshed.
                                 if(dr.HasRows){
                                     dr.Read();
-                                    // If the id does not parse, TryParse sets totalCount to 0.
-                                    int.TryParse(dr[0].ToString(), out totalCount);
+                                    // If the id does not parse, TryParse sets resourceId to 0.
+                                    int.TryParse(dr[0].ToString(), out resourceId);
                                     dr.Close();
 
                                     //update comments if any
@@ -508,7 +508,7 @@ namespace RenreNor.DAL.Import {
                                         dr = cmdFindTranslation.ExecuteReader();
                                         if(dr.HasRows){
                                             dr.Read();
-                                            totalCount = dr.GetInt32(0);
+                                            resourceId = dr.GetInt32(0);
                                             foundPreviousMatch = true;
                                         }
                                         dr.Close();
@@ -520,17 +520,17 @@ namespace RenreNor.DAL.Import {
                                         using(DbDataReader dr2 = cmdMaxResourceId.ExecuteReader(CommandBehavior.SingleRow)){
                                             if(dr2.HasRows){
                                                 dr2.Read();
-                                                int.TryParse(dr2[0].ToString(), out totalCount);
-                                                totalCount++;
+                                                int.TryParse(dr2[0].ToString(), out resourceId);
+                                                resourceId++;
                                             }
                                             dr2.Close();
                                         }
                                     }
-                                    cmdInsertElement.Parameters["@tId"].Value = totalCount;
+                                    cmdInsertElement.Parameters["@tId"].Value = resourceId;
                                     cmdInsertElement.ExecuteNonQuery();
                                 }
                                 
-                                cmdUpsertResource.Parameters["@tId"].Value = totalCount;
+                                cmdUpsertResource.Parameters["@tId"].Value = resourceId;
                                 // Writes or overwrites every language collected for this hash
                                 // under the element's resource id.
                                 foreach(KeyValuePair<string, string> langTr in md5Translation.Value){
@@ -581,19 +581,19 @@ namespace RenreNor.DAL.Import {
                                         bool pluralExists = dr.HasRows;
                                         if(pluralExists){
                                             dr.Read();
-                                            int.TryParse(dr[0].ToString(), out totalCount);
+                                            int.TryParse(dr[0].ToString(), out resourceId);
                                         }
                                         dr.Close();
                                         if(!pluralExists) using(DbDataReader dr2 = cmdMaxResourceId.ExecuteReader(CommandBehavior.SingleRow)){
                                             if(dr2.HasRows){
                                                 dr2.Read();
-                                                int.TryParse(dr2[0].ToString(), out totalCount);
-                                                totalCount++;
+                                                int.TryParse(dr2[0].ToString(), out resourceId);
+                                                resourceId++;
                                             }
                                             dr2.Close();
                                         }
-                                        cmdUpsertResource.Parameters["@tId"].Value = totalCount;
-                                        cmdInsertElement.Parameters["@tId"].Value = totalCount;
+                                        cmdUpsertResource.Parameters["@tId"].Value = resourceId;
+                                        cmdInsertElement.Parameters["@tId"].Value = resourceId;
                                         try {
                                             if(!pluralExists) cmdInsertElement.ExecuteNonQuery();
                                         } catch(Exception exc) {

@@ -100,12 +100,12 @@ namespace RenreNor.DAL.Import
 										{
 											deleteCommand.Parameters["@rID"].Value = id;
 											deleteCommand.Parameters["@lang"].Value = lang;
-											var numInBatch = deleteCommand.ExecuteNonQuery();
+											var rowsAffected = deleteCommand.ExecuteNonQuery();
 											// A delete that matches nothing is neither counted nor
 											// logged.
-											if (numInBatch > 0)
+											if (rowsAffected > 0)
 											{
-												deleted += numInBatch;
+												deleted += rowsAffected;
 												// The lookup uses the language code as a key, so
 												// selectedLanguages must be keyed by culture name; a
 												// missing key throws and is logged as an error for
@@ -129,10 +129,10 @@ namespace RenreNor.DAL.Import
 											// statement; MySQL counts an upsert that updated an
 											// existing row as 2, so "updated" can exceed the
 											// number of rows read.
-											var numInBatch = insertCommand.ExecuteNonQuery();
-											if (numInBatch > 0)
+											var rowsAffected = insertCommand.ExecuteNonQuery();
+											if (rowsAffected > 0)
 											{
-												updated += numInBatch;
+												updated += rowsAffected;
 												log(new StatusMessage($"Updated {selectedLanguages[lang].EnglishName} translation for resource #{id}", StatusMessage.StatusMessageType.Update));
 											}
 										}

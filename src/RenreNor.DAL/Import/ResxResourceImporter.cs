@@ -111,7 +111,7 @@ namespace RenreNor.DAL.Import {
                     int updated = 0;
                     
                     using(Command cmdIdToName = db.CreateCommand(transaction))
-                    using(Command cmdInsertId = db.CreateCommand(transaction))
+                    using(Command cmdInsertBundle = db.CreateCommand(transaction))
                     using(Command cmdSelectElement = db.CreateCommand(transaction))
                     using(Command cmdInsertElement = db.CreateCommand(transaction))
                     using(Command cmdFindTranslation = db.CreateCommand(transaction))
@@ -129,10 +129,10 @@ namespace RenreNor.DAL.Import {
                             }
                         }
                         
-                        cmdInsertId.CommandText = "INSERT INTO " + db.TablePrefix + "bundles (id, name, application) VALUES (@id, @name, @application)";
-                        cmdInsertId.AddParameterWithValue("@id", "");
-                        cmdInsertId.AddParameterWithValue("@name", "");
-                        cmdInsertId.AddParameterWithValue("@application", application.ID);
+                        cmdInsertBundle.CommandText = "INSERT INTO " + db.TablePrefix + "bundles (id, name, application) VALUES (@id, @name, @application)";
+                        cmdInsertBundle.AddParameterWithValue("@id", "");
+                        cmdInsertBundle.AddParameterWithValue("@name", "");
+                        cmdInsertBundle.AddParameterWithValue("@application", application.ID);
                         
                         cmdSelectElement.CommandText = "SELECT resourceid FROM " + db.TablePrefix + "elements WHERE applicationid = @appId AND bundle = @bundle AND elementname = @element";
                         cmdSelectElement.AddParameterWithValue("@appId", application.ID);
@@ -188,9 +188,9 @@ namespace RenreNor.DAL.Import {
                                 bundleId = bundles[kvp.Key].ToString();
                             } else {
                                 bundleId = Utils.GenID(true);
-                                cmdInsertId.Parameters["@id"].Value = bundleId;
-                                cmdInsertId.Parameters["@name"].Value = kvp.Key;
-                                cmdInsertId.ExecuteNonQuery();
+                                cmdInsertBundle.Parameters["@id"].Value = bundleId;
+                                cmdInsertBundle.Parameters["@name"].Value = kvp.Key;
+                                cmdInsertBundle.ExecuteNonQuery();
                                 bundles.Add(kvp.Key, bundleId);
                             }
                             

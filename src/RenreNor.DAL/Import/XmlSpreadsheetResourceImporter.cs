@@ -39,16 +39,16 @@ namespace RenreNor.DAL.Import
 				// leaves nothing committed.
 				using (var trans = database.BeginTransaction())
 				{
-					using (Command insertNewResourceCommand = database.CreateCommand(trans))
+					using (Command countResourceCommand = database.CreateCommand(trans))
 					using (Command insertUpdateTranslationCommand = database.CreateCommand(trans))
 					using (Command insertUpdateCommentCommand = database.CreateCommand(trans))
 					using (Command findMaxResourceIdCommand = database.CreateCommand(trans))
 					{
 						// Query to see if a resource with this ID exists
-						insertNewResourceCommand.CommandText = $"SELECT COUNT(resourceid) FROM {database.TablePrefix}resources WHERE resourceid = @tID";
+						countResourceCommand.CommandText = $"SELECT COUNT(resourceid) FROM {database.TablePrefix}resources WHERE resourceid = @tID";
 						// Parameters are created once with placeholder values and only their
 						// values change per row, so every name here must match the SQL text.
-						insertNewResourceCommand.AddParameterWithValue("@tID", "");
+						countResourceCommand.AddParameterWithValue("@tID", "");
 
 						// Insert or update query for translation values
 						switch (database.InstanceType)
@@ -133,22 +133,22 @@ namespace RenreNor.DAL.Import
 									// if the ID field is either not supplied or not in the expected format
 									if (!int.TryParse((currentRow[idCellPosition].Value ?? string.Empty).ToString(), out resourceId))
 									{
-										using (var hasRowsReader = findMaxResourceIdCommand.ExecuteReader(CommandBehavior.SingleRow))
+										using (var maxIdReader = findMaxResourceIdCommand.ExecuteReader(CommandBehavior.SingleRow))
 										{
-											if (hasRowsReader.HasRows)
+											if (maxIdReader.HasRows)
 											{
-												hasRowsReader.Read();
+												maxIdReader.Read();
 												// On an empty table MAX returns NULL, parsing fails,
 												// maxResourceId becomes 0 and the new ID is 1.
-												int.TryParse(hasRowsReader[0].ToString(), out maxResourceId);
+												int.TryParse(maxIdReader[0].ToString(), out maxResourceId);
 												// NOTE: Add one to this because we need the *next* number to use for the ID
 												resourceId = maxResourceId + 1;
 											}
-											hasRowsReader.Close();
+											maxIdReader.Close();
 										}
 									}
 
-									insertNewResourceCommand.Parameters["@tID"].Value = resourceId;
+									countResourceCommand.Parameters["@tID"].Value = resourceId;
 
 									for (var k = 0; k < (currentRow.CellCount - idCellPosition - 1); k++)
 									{
