@@ -13,7 +13,7 @@ namespace RenreNor.Express
     {
 
         private ObservableSortedDictionary<string, RBTranslation> translations;
-        private PropertyChangedEventHandler cb;
+        private PropertyChangedEventHandler propertyChanged;
 
         /// <summary>
         /// Hides the base Translations, so code holding this object as an RBResource sees the base
@@ -62,20 +62,20 @@ namespace RenreNor.Express
             [MethodImpl( MethodImplOptions.Synchronized )]
             add
             {
-                cb += value;
+                propertyChanged += value;
             }
             [MethodImpl( MethodImplOptions.Synchronized )]
             remove
             {
-                cb -= value;
+                propertyChanged -= value;
             }
         }
 
         protected virtual void OnPropertyChanged( string strPropertyName )
         {
             // No subscribers means no event is raised.
-            if( cb != null )
-                cb( this, new PropertyChangedEventArgs( strPropertyName ) );
+            if( propertyChanged != null )
+                propertyChanged( this, new PropertyChangedEventArgs( strPropertyName ) );
         }
 
         /// <summary>
@@ -83,14 +83,14 @@ namespace RenreNor.Express
         /// </summary>
         public ObservableResource Clone()
         {
-            var tmp = new ObservableResource() { Comment = this.Comment, ID = this.ID };
+            var clone = new ObservableResource() { Comment = this.Comment, ID = this.ID };
 
             foreach( var translation in this.Translations )
             {
-                tmp.Translations.Add( translation.Key, translation.Value.Clone() );
+                clone.Translations.Add( translation.Key, translation.Value.Clone() );
             }
 
-            return tmp;
+            return clone;
         }
 
         /// <summary>
@@ -98,14 +98,14 @@ namespace RenreNor.Express
         /// </summary>
         public RBResource ToRBResource()
         {
-            var tmp = new RBResource() { Comment = this.Comment, ID = this.ID };
+            var resource = new RBResource() { Comment = this.Comment, ID = this.ID };
 
             foreach( var translation in this.Translations )
             {
-                tmp.Translations.Add( translation.Key, translation.Value.Clone() );
+                resource.Translations.Add( translation.Key, translation.Value.Clone() );
             }
 
-            return tmp;
+            return resource;
         }
     }
 }

@@ -69,8 +69,8 @@ namespace RenreNor.Express
         static void CheckWordNetSupported(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             string newValue = (e.NewValue ?? string.Empty).ToString();
-            TranslationInput data = sender as TranslationInput;
-            data.ShowWordNet = data.ShowWordNet && WordNet.IsLanguageSupported(newValue);
+            TranslationInput input = sender as TranslationInput;
+            input.ShowWordNet = input.ShowWordNet && WordNet.IsLanguageSupported(newValue);
         }
         #endregion
 

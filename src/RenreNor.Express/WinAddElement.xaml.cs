@@ -656,7 +656,7 @@ namespace RenreNor.Express
         private void WordNetLookup(object sender, ExecutedRoutedEventArgs e)
         {
             TextBox origin = e.OriginalSource as TextBox;
-            UserControl containingInput = WPFUtils.GetParentOfType(origin as DependencyObject, typeof(TranslationInput)) as UserControl;
+            UserControl containingInput = WPFUtils.GetParentOfType(origin, typeof(TranslationInput)) as UserControl;
             // If nothing is selected, the whole text of the box is looked up.
             string textToLookup = String.IsNullOrEmpty(origin.SelectedText) ? origin.Text : origin.SelectedText;
             if (textToLookup.Length == 0)

@@ -275,22 +275,22 @@ namespace RenreNor.Express
             // The text to translate comes from the translation whose key matches the current UI
             // culture name, for example en-US.
             String dotNetSourceCode = System.Globalization.CultureInfo.CurrentUICulture.Name;
-            String sourceCountry;
+            String sourceLanguageName;
 
             try
             {
                 // For en-US this gives English (United States); if the culture lookup throws, the
                 // raw code is shown in messages instead.
-                sourceCountry = System.Globalization.CultureInfo.GetCultureInfo(dotNetSourceCode).EnglishName;
+                sourceLanguageName = System.Globalization.CultureInfo.GetCultureInfo(dotNetSourceCode).EnglishName;
             }
             catch
             {
-                sourceCountry = dotNetSourceCode;
+                sourceLanguageName = dotNetSourceCode;
             }
 
             if (false == Resource.Translations.ContainsKey(dotNetSourceCode))
             {
-                DialogBox.ShowAlert(this, String.Format("{0} translation is not present", sourceCountry), "Not Supported");
+                DialogBox.ShowAlert(this, String.Format("{0} translation is not present", sourceLanguageName), "Not Supported");
                 return;
             }
 
@@ -358,7 +358,7 @@ namespace RenreNor.Express
                             {
                                 // For status 400 the message names the source language as the
                                 // unsupported one and appends the service's details.
-                                error = String.Format("{0} translation not supported by {1}\n\n{2}", sourceCountry, "Google", response.Details);
+                                error = String.Format("{0} translation not supported by {1}\n\n{2}", sourceLanguageName, "Google", response.Details);
                             }
                             DialogBox.ShowAlert(this, String.Format("Error {0}: {1}", response.Status, error), "Error translating resource");
                         }

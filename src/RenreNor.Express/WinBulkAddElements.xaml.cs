@@ -249,8 +249,8 @@ namespace RenreNor.Express
             {
                 // Only the row of the first selected cell is removed, even if several cells are
                 // selected.
-                PendingTranslation i = dgResources.SelectedCells[0].Item as PendingTranslation;
-                this.elements.Remove( i );
+                PendingTranslation selectedRow = dgResources.SelectedCells[0].Item as PendingTranslation;
+                this.elements.Remove( selectedRow );
             }
         }
 
