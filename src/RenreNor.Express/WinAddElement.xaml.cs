@@ -279,8 +279,7 @@ namespace RenreNor.Express
             int resourceId = Element.Resource.ID;
             worker.DoWork += new DoWorkEventHandler(delegate(object s, DoWorkEventArgs dwe)
             {
-                Dictionary<string, string> comments = RenreNorDAL.GetTranslatorComments(resourceId, languages.Keys.ToArray());
-                dwe.Result = comments;
+                dwe.Result = RenreNorDAL.GetTranslatorComments(resourceId, languages.Keys.ToArray());
             });
 
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(delegate(object s, RunWorkerCompletedEventArgs rwe)
@@ -346,8 +345,7 @@ namespace RenreNor.Express
             worker.DoWork += new DoWorkEventHandler(delegate(object s, DoWorkEventArgs dwe)
             {
                 string[] languageKeys = languages.Select(lang => lang.Key).ToArray();
-                ObservableResource resource = new ObservableResource(RenreNorDAL.GetResource(resourceId, languageKeys));
-                dwe.Result = resource;
+                dwe.Result = new ObservableResource(RenreNorDAL.GetResource(resourceId, languageKeys));
             });
 
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(delegate(object s, RunWorkerCompletedEventArgs rwe)

@@ -128,8 +128,7 @@ namespace RenreNor.Express
             worker.DoWork += new DoWorkEventHandler(
                 (s, dwe) =>
                 {
-                    Dictionary<String, String> comments = RenreNorDAL.GetTranslatorComments(resourceId, languages);
-                    dwe.Result = comments;
+                    dwe.Result = RenreNorDAL.GetTranslatorComments(resourceId, languages);
                 }
             );
 
@@ -172,8 +171,7 @@ namespace RenreNor.Express
                 {
                     // The worker only wraps the DAL result; the Resource property and the editors
                     // are replaced later, on the UI thread, in the completion handler.
-                    ObservableResource currentResource = new ObservableResource(RenreNorDAL.GetResource(resourceId));
-                    dwe.Result = currentResource;
+                    dwe.Result = new ObservableResource(RenreNorDAL.GetResource(resourceId));
                 }
             );
 

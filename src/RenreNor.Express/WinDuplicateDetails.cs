@@ -48,12 +48,12 @@ namespace RenreNor.Express
             // DataTable must therefore contain a column named after each key.
             foreach (KeyValuePair<string, CultureInfo> pair in languages)
             {
-                GridViewColumn g = new GridViewColumn();
-                g.Header = pair.Value.EnglishName;
-                g.DisplayMemberBinding = new Binding(pair.Key);
-                g.Width = 120;
+                GridViewColumn languageColumn = new GridViewColumn();
+                languageColumn.Header = pair.Value.EnglishName;
+                languageColumn.DisplayMemberBinding = new Binding(pair.Key);
+                languageColumn.Width = 120;
 
-                grdResources.Columns.Add(g);
+                grdResources.Columns.Add(languageColumn);
             }
 
             this.FindDuplicates();
@@ -249,8 +249,7 @@ namespace RenreNor.Express
             BackgroundWorker workerResourceUsage = new BackgroundWorker();
             workerResourceUsage.DoWork += (s,dwe) =>
             {
-                Dictionary<string, List<string>> usageDictionary = RenreNorDAL.GetResourceUsage(resourceId);
-                dwe.Result = usageDictionary;
+                dwe.Result = RenreNorDAL.GetResourceUsage(resourceId);
 
             };
 

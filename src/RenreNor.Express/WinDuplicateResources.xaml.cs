@@ -116,8 +116,7 @@ namespace RenreNor.Express
             {
                 // The language key is read from the worker argument, so the background thread
                 // never touches the ListBox.
-                DataTable dt = RenreNorDAL.GetDuplicateResourceCount(dwe.Argument.ToString()) as DataTable;
-                dwe.Result = dt;
+                dwe.Result = RenreNorDAL.GetDuplicateResourceCount(dwe.Argument.ToString());
             };
 
             bgWork.RunWorkerCompleted += (s, rwe) =>
@@ -136,11 +135,11 @@ namespace RenreNor.Express
                 DataTable dt = rwe.Result as DataTable;
                 if (dt != null)
                 {
-                    int len = dt.DefaultView.Count;
+                    int rowCount = dt.DefaultView.Count;
                     // Example: 1 gives "1 duplicate resource for French", 3 gives "3 duplicate
                     // resources for French".
                     SetStatus(string.Format("{0} duplicate {1} for {2}",
-                        len, (len == 1) ? "resource" : "resources",
+                        rowCount, (rowCount == 1) ? "resource" : "resources",
                         ((KeyValuePair<string, CultureInfo>)this.lstLanguages.SelectedItem).Value.EnglishName),
                         false);
                     // Bound last so the status reflects the row count before the list is replaced.

@@ -78,9 +78,7 @@ namespace RenreNor.Express
             
             worker.DoWork += (s, dwe) =>
             {
-                var types = RenreNorDAL.GetResourceGenerationTypes();
-
-                dwe.Result = types;
+                dwe.Result = RenreNorDAL.GetResourceGenerationTypes();
             };
             worker.RunWorkerCompleted += (s, rwe) =>
             {
@@ -377,9 +375,9 @@ namespace RenreNor.Express
             fileTemplate = "RenreNor - {0}{1}";
             // Alternative name without the application, passed along to GetNiceFilePath with the
             // current text and the remembered and Documents folders as fallbacks.
-            string postFilename = String.Format(fileTemplate, DateTime.Now.ToString("yyyy-MM-dd"), this.chkZipOutput.IsChecked == true ? ".zip" : @"\");
+            string fallbackFilename = String.Format(fileTemplate, DateTime.Now.ToString("yyyy-MM-dd"), this.chkZipOutput.IsChecked == true ? ".zip" : @"\");
 
-            this.txtOutputPath.Text = Utils.GetNiceFilePath(resFilename, postFilename,
+            this.txtOutputPath.Text = Utils.GetNiceFilePath(resFilename, fallbackFilename,
                 this.txtOutputPath.Text, Properties.Settings.Default.LastGenerationPath, Environment.GetFolderPath(Environment.SpecialFolder.Personal));
         }
 

@@ -210,7 +210,7 @@ namespace RenreNor.Express {
                             // The user's explicit type wins over detection. The type is taken from
                             // whichever file sets fileType, which is the first for entries within
                             // a zip, while a later plain file overwrites it.
-                            string ft = (lstType.SelectedItem as ListBoxItem).Tag.ToString();
+                            string selectedType = (lstType.SelectedItem as ListBoxItem).Tag.ToString();
 
                             if (ext == ".zip") {
                                 // open zip
@@ -237,7 +237,7 @@ namespace RenreNor.Express {
                                         // entry is tried.
                                         if (fileType == string.Empty) {
                                             // detect file type
-                                            if (ft == "auto") {
+                                            if (selectedType == "auto") {
                                                 string fullExt = Path.GetExtension(entry.Name);
                                                 if (fullExt.Length > 1) {
                                                     if (fullExt.ToLowerInvariant() == ".xml") {
@@ -249,7 +249,7 @@ namespace RenreNor.Express {
                                                     }
                                                 }
                                             } else {
-                                                fileType = ft;
+                                                fileType = selectedType;
                                             }
                                         }
                                     }
@@ -264,7 +264,7 @@ namespace RenreNor.Express {
                                     files.Add(f.Name, r.ReadToEnd().Replace("\r", "")); // strip CR of markup as it uses a lot of memory (for large .po files)
                                 }
 
-                                if (ft == "auto") {
+                                if (selectedType == "auto") {
 
                                     // detect type from extension
                                     if (ext == ".xml") {
@@ -275,7 +275,7 @@ namespace RenreNor.Express {
                                     }
 
                                 } else {
-                                    fileType = ft;
+                                    fileType = selectedType;
                                 }
 
                             }
@@ -382,18 +382,18 @@ namespace RenreNor.Express {
                                 using (var cmd = rbt.CreateCommand()) {
                                     cmd.CommandText = "SELECT DISTINCT language FROM resources";
                                     using (var languagesReader = cmd.ExecuteReader()) {
-                                        var list = new ObservableSortedDictionary<string, CultureInfo>(new CultureInfoEnglshNameComparer(), new StringEqualityComparer());
+                                        var languages = new ObservableSortedDictionary<string, CultureInfo>(new CultureInfoEnglshNameComparer(), new StringEqualityComparer());
                                         while (languagesReader.Read()) {
                                             string language = languagesReader[0].ToString();
                                             // Empty language values are skipped. The sorted dictionary
                                             // keys on the code, and Add throws on a duplicate key.
                                             if (language.Length > 0) {
-                                                list.Add(language, Utils.GetCultureInfo(language));
+                                                languages.Add(language, Utils.GetCultureInfo(language));
                                             }
                                         }
                                         languagesReader.Close();
                                         rbt.Close();
-                                        dwe.Result = list;
+                                        dwe.Result = languages;
                                     }
                                 }
                             }
@@ -768,7 +768,7 @@ namespace RenreNor.Express {
                     run.Style = this.styStatus;
                     break;
             }
-            txtProgress.Inlines.Add(new Span((Inline)run));
+            txtProgress.Inlines.Add(new Span(run));
         }
 
         /// <summary>

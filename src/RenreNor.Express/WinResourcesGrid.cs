@@ -228,12 +228,12 @@ namespace RenreNor.Express {
 			dialog.ShowDialog();
 
 			if (dialog.DialogResult.GetValueOrDefault() && dialog.DialogResult.HasValue) {
-				var apps = new List<string>(dialog.SelectedApplications.Count);
+				var applicationIds = new List<string>(dialog.SelectedApplications.Count);
 				foreach (ObservableApplication item in dialog.SelectedApplications) {
-					apps.Add(item.ID);
+					applicationIds.Add(item.ID);
 				}
 
-				var summary = new WinCompletionSummary(apps.ToArray(), dialog.IncludeNotInUse);
+				var summary = new WinCompletionSummary(applicationIds.ToArray(), dialog.IncludeNotInUse);
 				summary.Owner = this;
 				summary.Show();
 			}
@@ -313,8 +313,7 @@ namespace RenreNor.Express {
 			// results arriving after the new load.
 			worker = new BackgroundWorker();
 			worker.DoWork += delegate(object s, DoWorkEventArgs dwe) {
-				var data = RenreNorDAL.GetResources(application.ID, bundles.Keys.ToArray(), languages.Keys.ToArray());
-				dwe.Result = data;
+				dwe.Result = RenreNorDAL.GetResources(application.ID, bundles.Keys.ToArray(), languages.Keys.ToArray());
 			};
 
 			worker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs rwe) {
@@ -397,8 +396,7 @@ namespace RenreNor.Express {
 			worker.DoWork += delegate(object s, DoWorkEventArgs dwe) {
 				// Caches default-language text per resource id, trimmed to 35 characters, for the
 				// element editor's resource picker.
-				var dict = RenreNorDAL.GetResourcesTrimmed(application.DefaultLanguage, 35);
-				dwe.Result = dict;
+				dwe.Result = RenreNorDAL.GetResourcesTrimmed(application.DefaultLanguage, 35);
 			};
 
 			worker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs rwe) {
@@ -561,9 +559,9 @@ namespace RenreNor.Express {
 			if (lstGrid.SelectedItem != null) {
 				// Column 3 holds the element name and column 0 its id, matching the layout read in
 				// GetSelectedElement.
-				var element = (lstGrid.SelectedItem as DataRowView).Row.ItemArray;
-				string name = element[3].ToString();
-				string elementId = element[0].ToString();
+				var rowValues = (lstGrid.SelectedItem as DataRowView).Row.ItemArray;
+				string name = rowValues[3].ToString();
+				string elementId = rowValues[0].ToString();
 
 				if (DialogBox.Show(this, string.Format("The element '{0}' wil be deleted. Any resources or translations will be left intact.{1}{1}Are you sure?", name, Environment.NewLine), "Confirm Delete", DialogBox.DialogBoxType.YesNo, DialogBox.DialogBoxIcon.Warning, DialogBox.DialogBoxButton.No) == DialogBox.DialogBoxButton.Yes) {
 					// Stop the current loader process if applicable

@@ -91,8 +91,7 @@ namespace RenreNor.Express {
 
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += ( s, dwe ) => {
-                         DataTable results = RenreNorDAL.GetUnusedResources( language );
-                         dwe.Result = results;
+                         dwe.Result = RenreNorDAL.GetUnusedResources( language );
                      };
             worker.RunWorkerCompleted += ( s, rwe ) => {
                                  SetStatus(null, false);
